@@ -1,0 +1,46 @@
+using System;
+
+namespace Garvelin.iOS.Common
+{
+	public static class DateTimeExtensions
+	{
+		public static TimeSpan RoundSeconds (this TimeSpan tsOriginal)
+		{
+			// Uses Math.Round's default midpoint-to-even rule, so 2.5 s becomes 2 s and 3.5 s
+			// becomes 4 s.
+			TimeSpan tsResult = TimeSpan.FromSeconds(Math.Round(tsOriginal.TotalSeconds));
+
+			return tsResult;
+		}
+
+		public static string ToFormattedString(this TimeSpan span, bool showHours, bool showSign = false)
+		{
+			var prefix = span.Ticks < 0 ? "-" : showSign ? "+" : "";
+			var absSpan = TimeSpan.FromTicks(Math.Abs(span.Ticks));
+
+			// The check uses the signed span, so negative spans of an hour or more still fall
+			// through to minutes-only unless showHours is set; days are never shown.
+			if(showHours || span.Hours >= 1)
+			{
+				return string.Format("{3}{0:0}:{1:00}:{2:00}", absSpan.Hours, absSpan.Minutes, absSpan.Seconds, prefix);
+			}
+
+			return string.Format("{2}{0:00}:{1:00}", absSpan.Minutes, absSpan.Seconds, prefix);
+		}
+
+		public static DateTime RoundSeconds (this DateTime dtOriginal)
+		{
+			DateTime dtResult;
+
+			// Adding half a second and then truncating rounds to the nearest second, with a half
+			// second rounding up.
+			dtResult = dtOriginal.AddMilliseconds(500);
+			DateTime.SpecifyKind(dtResult, dtOriginal.Kind);
+			// Rebuilding the value from its parts drops the milliseconds and carries over the
+			// original Kind.
+			dtResult = new DateTime(dtResult.Year, dtResult.Month, dtResult.Day, dtResult.Hour, dtResult.Minute, dtResult.Second, dtOriginal.Kind);
+
+			return dtResult;
+		}
+	}
+}
