@@ -118,7 +118,7 @@ namespace Garvelin.Common
 
     public static class CollectionExtensions
     {
-        public static IList<T2> Convert<T1, T2>([NotNull] ICollection<T1> c, [NotNull] TypeConvert<T1, T2> typeConvertor)
+        public static IList<T2> Convert<T1, T2>([NotNull] this ICollection<T1> c, [NotNull] TypeConvert<T1, T2> typeConvertor)
         {
             var result = new List<T2>(c.Count);
             CopyCollectionToCollection(c, result, typeConvertor);
@@ -170,7 +170,7 @@ namespace Garvelin.Common
         /// Returns default(T) for null or empty input, which a caller cannot tell apart from a real
         /// default element.
         /// </summary>
-        public static T First<T>(IEnumerable<T> arg)
+        public static T First<T>(this IEnumerable<T> arg)
         {
             if (arg != null) {
                 var enumerator = arg.GetEnumerator();
@@ -218,7 +218,7 @@ namespace Garvelin.Common
             return default(T);
         }
 
-        public static T Find<T>([NotNull] IEnumerable<T> collection, [NotNull] Function<T, bool> searchFunction)
+        public static T Find<T>([NotNull] this IEnumerable<T> collection, [NotNull] Function<T, bool> searchFunction)
         {
             foreach (var t in collection) {
                 if (searchFunction(t)) {
@@ -228,7 +228,7 @@ namespace Garvelin.Common
             return default(T);
         }
 
-        public static T Find<T>([NotNull] IList<T> collection, [NotNull] Function<T, bool> searchFunction)
+        public static T Find<T>([NotNull] this IList<T> collection, [NotNull] Function<T, bool> searchFunction)
         {
             for (int i = collection.Count, itr = 0; itr < i; ++itr) {
                 if (searchFunction(collection[itr])) {
@@ -273,7 +273,7 @@ namespace Garvelin.Common
             return lastValue;
         }
 
-        public static bool ContainsMatch<T>([NotNull] IEnumerable<T> list, [NotNull] Function<T, bool> search)
+        public static bool ContainsMatch<T>([NotNull] this IEnumerable<T> list, [NotNull] Function<T, bool> search)
         {
             foreach (var t in list) {
                 if (search(t)) {
@@ -361,7 +361,7 @@ namespace Garvelin.Common
         }
 
         [NotNull]
-        public static IDictionary<K, IList<T>> Group<K, T>([NotNull] IEnumerable<T> items, [NotNull] Function<T, K> getgroup)
+        public static IDictionary<K, IList<T>> Group<K, T>([NotNull] this IEnumerable<T> items, [NotNull] Function<T, K> getgroup)
         {
             // Each group keeps items in input order; a null key makes the Dictionary throw.
             Dictionary<K, IList<T>> lists = new Dictionary<K, IList<T>>();
