@@ -21,6 +21,7 @@ namespace Garvelin.SettingsManager
         FastPlan = 8,
         MissionControl = 16,
         SelneVel = 32,
+        RHD = 64,
         All = 0xFFFFFFFF,
         AllButAware = 0xFFFFFFFE
     }

@@ -15,6 +15,10 @@ namespace Garvelin.Threading
         /// </summary>
         Default,
         /// <summary>
+        /// The same medium priority as Default
+        /// </summary>
+        Normal = Default,
+        /// <summary>
         /// High priority for threading operations
         /// </summary>
         High

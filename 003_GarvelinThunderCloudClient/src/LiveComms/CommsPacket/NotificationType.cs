@@ -1,0 +1,7 @@
+namespace Garvelin.ThunderCloud.LiveComms.CommsPacket
+{
+    public enum NotificationType : byte
+    {
+        AliasChanged = 1,
+    }
+}
