@@ -54,8 +54,8 @@ namespace Garvelin.Common
 		{
 			Uri proxyUri = Proxy.GetProxy (originalUri);
 
-			// GetProxy returns the target URI itself when the request goes direct.
-			if (!proxyUri.Equals (originalUri))
+			// GetProxy returns the target URI itself, or null, when the request goes direct.
+			if (proxyUri != null && !proxyUri.Equals (originalUri))
 			{
 				if (proxyUri.Host.ToLower () == "localhost")
 				{
@@ -99,7 +99,7 @@ namespace Garvelin.Common
 
 			Uri proxyUri = request.Proxy.GetProxy (originalUri);
 
-			if (!proxyUri.Equals (originalUri))
+			if (proxyUri != null && !proxyUri.Equals (originalUri))
 			{
 				if (proxyUri.Host.ToLower () == "localhost")
 				{

@@ -349,9 +349,9 @@ namespace Garvelin.ThunderCloud.Client.RealtimeServices
                 proxyUri = wb.Proxy.GetProxy(destination);
             }
 
-            // GetProxy returns the destination itself when no proxy applies, which is what the
-            // first test detects.
-            if (!proxyUri.Equals(destination) && proxyUri.Host.ToLower() == "localhost")
+            // GetProxy returns the destination itself, or null, when no proxy applies, which is what the
+            // first tests detect.
+            if (proxyUri != null && !proxyUri.Equals(destination) && proxyUri.Host.ToLower() == "localhost")
             {
                 Uri tunnelConfig = new Uri($"http://127.0.0.1:{proxyUri.Port}/");
 
