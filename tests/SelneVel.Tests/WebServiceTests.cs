@@ -61,10 +61,10 @@ namespace SelneVel.Tests
         [Fact]
         public void CreateAccount_MakesAUserThatCanLogIn()
         {
-            var created = ThunderCloudClient.CreateUserAccount("dave", "dave1", "d@example.com", "Mr", "Dave", "Dunn", ThunderCloudClient.Sex.Male, "", "", "GB");
+            var created = ThunderCloudClient.CreateUserAccount("erin", "erin1", "e@example.com", "Ms", "Erin", "Ellis", ThunderCloudClient.Sex.Male, "", "", "GB");
             Assert.Null(created.Error);
-            Assert.Equal(4, created.UserId);
-            Assert.Equal(4, Wait<UserSubscriptions>(cb => ThunderCloudClient.GetUserSubscriptions("dave", "dave1", false, cb)).UserId);
+            Assert.Equal(5, created.UserId);
+            Assert.Equal(5, Wait<UserSubscriptions>(cb => ThunderCloudClient.GetUserSubscriptions("erin", "erin1", false, cb)).UserId);
             Assert.Equal("Username already exists", ThunderCloudClient.CreateUserAccount("Alice", "x", "", "", "", "", ThunderCloudClient.Sex.Female, "", "", "").Error);
         }
 
@@ -134,7 +134,7 @@ namespace SelneVel.Tests
 
             var tree = Wait<UserGroupCollection>(cb => ThunderCloudClient.GetUserGroupCollection("bob", "bob1", null, cb)).RootGroup;
             Assert.Equal(new[] { "Blue Team", "Red Team" }, tree.ChildGroups.Select(g => g.Name));
-            Assert.Equal(new[] { "alice", "bob" }, tree.ChildGroups[0].Users.Select(u => u.Name));
+            Assert.Equal(new[] { "alice", "bob", "dave" }, tree.ChildGroups[0].Users.Select(u => u.Name));
             Assert.Equal("Everyone", Wait<UserGroupCollection>(cb => ThunderCloudClient.GetUserGroupCollection("bob", "bob1", 11, cb)).RootGroup.Parent.Name);
         }
 
