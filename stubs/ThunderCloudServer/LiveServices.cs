@@ -133,7 +133,7 @@ namespace ThunderCloudServer
 
         /// <summary>
         /// One live service: accepts connections, answers Connect, acks and pings, and hands every
-        /// other packet from a connected id to its handler under the server's lock.
+        /// other packet from a connected id to its handler, once, under the server's lock.
         /// </summary>
         class LiveService
         {
@@ -141,6 +141,7 @@ namespace ThunderCloudServer
             readonly TcpListener _listener;
             readonly Action<LiveService, int, Packet, bool> _handler;
             readonly Dictionary<int, SocketClient> _connections = new Dictionary<int, SocketClient>();
+            readonly HashSet<(int, long)> _handled = new HashSet<(int, long)>();
 
             public int Port { get; }
 
@@ -234,6 +235,8 @@ namespace ThunderCloudServer
                             }
                             if (packet is AckPacket || id == null) return;
                             Send(socket, new AckPacket(DateTime.UtcNow.Ticks, packet.PacketId));
+                            // A packet resent before its ack arrived is acked again but handled once.
+                            if (!_handled.Add((id.Value, packet.PacketId))) return;
                             _handler(this, id.Value, packet, first);
                             first = false;
                         }

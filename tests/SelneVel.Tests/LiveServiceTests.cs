@@ -84,10 +84,18 @@ namespace SelneVel.Tests
             alice.Dispose();
             Assert.True(bob.Disconnected.TryTake(out var gone, 10000));
             Assert.Equal(1, gone);
+        }
 
-            var refused = new ManualResetEventSlim();
+        [Fact]
+        public void UnknownUser_IsRefused()
+        {
+            // Made while the phone is offline, so the handler is there before the connect.
+            Plugin.Connectivity.CrossConnectivity.Current.SetConnected(false);
             var stranger = Location(77, new Receiver());
+            Plugin.Connectivity.CrossConnectivity.Current.SetConnected(true);
+            var refused = new ManualResetEventSlim();
             stranger.ConnectionRefused += (s, e) => refused.Set();
+            stranger.Connect();
             Assert.True(refused.Wait(10000));
         }
 
