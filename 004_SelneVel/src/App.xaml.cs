@@ -8,7 +8,6 @@ using Microsoft.AppCenter.Analytics;
 using Microsoft.AppCenter.Crashes;
 namespace SelneVel
 {
-    [Xamarin.Forms.Xaml.XamlFilePath("App.xaml")]
     public partial class App : Application
     {
         public readonly SelneVelPage SelneVelPage;
