@@ -176,6 +176,7 @@ namespace SelneVel.ViewModel
 			{
 				SetField(ref _isInternetAvailable, value, () => IsInternetAvailable);
 				OnPropertyChanged("ShowNoInternetWarning");
+				RaiseCommandCanExecute("Login");
 			}
 		}
 
