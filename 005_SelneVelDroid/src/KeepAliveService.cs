@@ -2,8 +2,6 @@ using System;
 
 using Android.App;
 using Android.Content;
-using Android.Util;
-using Android.Graphics;
 using Xamarin.Forms;
 using SelneVel;
 using Android.Net.Wifi;

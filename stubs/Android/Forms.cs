@@ -154,17 +154,3 @@ namespace Xamarin.Forms
         public IResourceDictionary GetSystemResources() => new ResourceDictionary();
     }
 }
-
-namespace Android.Content
-{
-    public class Context
-    {
-    }
-}
-
-namespace Android.OS
-{
-    public class Bundle
-    {
-    }
-}
