@@ -3,7 +3,6 @@
 // Ports not given come from the data file; 0 takes a free port.
 using System;
 using System.IO;
-using System.Threading;
 
 namespace ThunderCloudServer
 {
@@ -28,12 +27,7 @@ namespace ThunderCloudServer
             using (var server = Server.Start(data, web ?? data.WebPort, location ?? data.LocationPort, whiteboard ?? data.WhiteboardPort))
             {
                 Console.WriteLine($"ThunderCloud stand-in: web {server.ServiceUrl} location 127.0.0.1:{server.LocationPort} whiteboard 127.0.0.1:{server.WhiteboardPort}");
-                using (var stop = new ManualResetEventSlim())
-                {
-                    Console.CancelKeyPress += (s, e) => { e.Cancel = true; stop.Set(); };
-                    AppDomain.CurrentDomain.ProcessExit += (s, e) => stop.Set();
-                    stop.Wait();
-                }
+                server.WaitForShutdown();
             }
         }
     }

@@ -16,6 +16,7 @@ using ICSharpCode.SharpZipLib.Zip;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
 
 namespace ThunderCloudServer
@@ -56,6 +57,9 @@ namespace ThunderCloudServer
             server.StartLiveServices(locationPort, whiteboardPort);
             return server;
         }
+
+        /// <summary>Returns when the process is asked to stop (Ctrl+C or SIGTERM).</summary>
+        public void WaitForShutdown() => _web.WaitForShutdown();
 
         public void Dispose()
         {
