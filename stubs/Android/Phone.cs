@@ -21,7 +21,7 @@ namespace Android
         public static readonly List<object> Locks = new List<object>();
 
         /// <summary>The dialog on screen, or null.</summary>
-        public static AlertDialog Dialog { get; internal set; }
+        public static AlertDialog Dialog { get; set; }
 
         /// <summary>The location settings switch of the GPS provider.</summary>
         public static bool GpsProviderEnabled { get; set; } = true;

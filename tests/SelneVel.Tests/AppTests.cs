@@ -14,32 +14,35 @@ using Plugin.Geolocator.Abstractions;
 using Plugin.Permissions;
 using Plugin.Permissions.Abstractions;
 using Plugin.ShareFile;
+using Android;
+using Microsoft.AppCenter.Analytics;
+using SelneVel.Droid;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Xunit;
 using static SelneVel.Tests.ServerFixture;
 
-[assembly: Dependency(typeof(SelneVel.Tests.TestVersion))]
-
 namespace SelneVel.Tests
 {
-    public class TestVersion : IAppVersionProvider
-    {
-        public string AppVersion => "1.2.3";
-    }
-
     /// <summary>
-    /// The app's pages and view models on the Android stand-in, against the server stand-in.
+    /// The app started through MainActivity on the Android stand-in, against the server stand-in.
     /// Views are driven as a user would, on the UI thread.
     /// </summary>
     [Collection("Settings")]
     public class AppTests : IDisposable
     {
         readonly ServerFixture _fixture = new ServerFixture();
+        MainActivity _activity;
         App _app;
+        int? _exitCode;
 
         public AppTests()
         {
+            Phone.Exit = code => _exitCode = code;
+            Phone.Dialog = null;
+            Phone.OpenedScreens.Clear();
+            Phone.GpsProviderEnabled = true;
+            Phone.IgnoringBatteryOptimizations = true;
             SettingsManager.RememberMe = false;
             SettingsManager.RemoveSettings();
             CrossFingerprint.Current.IsEnrolled = false;
@@ -54,8 +57,15 @@ namespace SelneVel.Tests
         public void Dispose()
         {
             Ui(() => (_app?.SelneVelPage.BindingContext as ViewModel.TrackingViewModel)?.Commands["LogOut"].Execute(null));
-            Thread.Sleep(200);
+            if (_exitCode == null) Quit();
             _fixture.Dispose();
+        }
+
+        /// <summary>Closing the app: Android pauses, stops and destroys the activity.</summary>
+        void Quit()
+        {
+            Ui(() => { _activity.PerformPause(); _activity.PerformStop(); _activity.PerformDestroy(); });
+            WaitUntil(() => Phone.RunningServices.Count == 0);
         }
 
         static T Ui<T>(Func<T> function) => UiThread.Invoke(function);
@@ -66,7 +76,18 @@ namespace SelneVel.Tests
 
         static T View<T>(string name) where T : Element => AndroidPlatform.CurrentPage.FindByName<T>(name);
 
-        void Start() => Ui(() => { _app = new App(); AndroidPlatform.Load(_app); });
+        /// <summary>Launches the app as Android does.</summary>
+        void Start()
+        {
+            Ui(() =>
+            {
+                _activity = new MainActivity();
+                _activity.PerformCreate(null);
+                _activity.PerformStart();
+                _activity.PerformResume();
+                _app = (App)Xamarin.Forms.Application.Current;
+            });
+        }
 
         void LogIn(string username, string password, string callSign = "")
         {
@@ -150,7 +171,7 @@ namespace SelneVel.Tests
             WaitUntil(() => AndroidPlatform.PendingAlert != null);
             Assert.Equal("Terms & Condition", Ui(() => AndroidPlatform.PendingAlert.Title));
             Assert.Contains("shares your location", Ui(() => AndroidPlatform.PendingAlert.Message));
-            Assert.Equal("Version: 1.2.3", Ui(() => ((ViewModel.LoginViewModel)AndroidPlatform.CurrentPage.BindingContext).AppVersion));
+            Assert.Equal("Version: 1.0", Ui(() => ((ViewModel.LoginViewModel)AndroidPlatform.CurrentPage.BindingContext).AppVersion));
         }
 
         [Fact]
@@ -216,6 +237,8 @@ namespace SelneVel.Tests
             Assert.True(Ui(() => AndroidPlatform.Back()));
             Logging.Instance.LogInformation("newest line");
 
+            Ui(() => View<Switch>("logToolsSwitch").IsToggled = true);
+            Assert.True(Ui(() => View<Button>("showLogButton").IsVisible));
             Ui(() => ((IButtonController)View<Button>("showLogButton")).SendClicked());
             WaitUntil(() => AndroidPlatform.CurrentPage is LogsPage && View<ListView>("listView").ItemsSource != null);
             var lines = Ui(() => View<ListView>("listView").ItemsSource.Cast<string>().ToList());
@@ -236,6 +259,71 @@ namespace SelneVel.Tests
             WaitUntil(() => AndroidPlatform.PendingAlert != null);
             Ui(() => AndroidPlatform.AnswerAlert(true));
             WaitUntil(() => !File.Exists(Logging.Instance.LogFilePath));
+        }
+
+        [Fact]
+        public void Start_ShowsTheServers_AndTheKeepAliveServiceRunsUntilStopped()
+        {
+            Start();
+            WaitUntil(() => AndroidPlatform.CurrentPage is GarvelinLoginPage && View<Picker>("serverPicker").Items.Count > 0);
+            Assert.Contains("Local", Ui(() => View<Picker>("serverPicker").Items));
+            WaitUntil(() => Phone.RunningServices.ContainsKey(typeof(KeepAliveService)) && Phone.Locks.Count == 2);
+            var notification = Phone.Notifications[10001];
+            Assert.Equal(("SelneVel", "Stop"), (notification.Title, notification.Actions.Single().Title));
+            Assert.True(Microsoft.AppCenter.AppCenter.Started);
+
+            notification.Actions.Single().Intent.Send();
+            WaitUntil(() => Phone.RunningServices.Count == 0);
+            Assert.Empty(Phone.Locks);
+            Assert.Empty(Phone.Notifications);
+        }
+
+        [Fact]
+        public void Start_AsksForBatteryExemptionAndGps()
+        {
+            Phone.IgnoringBatteryOptimizations = false;
+            Phone.GpsProviderEnabled = false;
+            Start();
+            Assert.Equal(Android.Provider.Settings.ActionLocationSourceSettings, Phone.OpenedScreens.Single().Action);
+            WaitUntil(() => Phone.Dialog != null);
+            Assert.Equal("Warning", Phone.Dialog.Title);
+            Assert.Contains("disable battery optimisation for the SelneVel App", Phone.Dialog.Message);
+
+            Ui(() => Phone.Dialog.Click("System"));
+            Assert.Null(Phone.Dialog);
+            Assert.Equal((Android.Provider.Settings.ActionRequestIgnoreBatteryOptimizations, "package:com.garvelin.selnevel"),
+                (Phone.OpenedScreens.Last().Action, Phone.OpenedScreens.Last().Data.ToString()));
+        }
+
+        [Fact]
+        public void Crash_IsLoggedAndTracked_AndDestroyStopsEverything()
+        {
+            Start();
+            LogIn("alice", "alice1");
+            WaitUntil(() => AndroidPlatform.CurrentPage is SelneVelPage && View<Switch>("trackingSwitch").IsToggled);
+
+            Android.Runtime.AndroidEnvironment.RaiseThrowable(new InvalidOperationException("boom"));
+            Assert.Contains(File.ReadLines(Logging.Instance.LogFilePath), l => l.Contains("App crashed: AndroidEnvironment_UnhandledExceptionRaiser") && l.Contains("boom"));
+            Assert.Contains(Analytics.TrackedEvents, e => e.Name == "Android crashed" && e.Properties["message"].Contains("boom"));
+
+            var peers = new BlockingCollection<int>();
+            SignIn(2, "bob", "bob1");
+            using var bob = new PeerLocationUpdater("127.0.0.1", _fixture.Server.LocationPort, false, new Disconnects(peers), 2);
+            WaitUntil(bob.ConnectionActive);
+            Quit();
+            Assert.Equal(1, _exitCode);
+            Assert.Empty(Phone.Locks);
+            Assert.True(peers.TryTake(out var gone, 15000));
+            Assert.Equal(1, gone);
+        }
+
+        class Disconnects : IPeerLocationUpdateReceiver
+        {
+            readonly BlockingCollection<int> _ids;
+            public Disconnects(BlockingCollection<int> ids) => _ids = ids;
+            public void PeerLocationUpdated(LocationUpdateData data) { }
+            public void PeerDisconnected(int id) => _ids.Add(id);
+            public void RemovePeer(int id) { }
         }
     }
 }
