@@ -4,8 +4,8 @@
 # stops the server. Arguments are passed to the device (e.g. --home devices/phone2).
 set -eu
 cd "$(dirname "$0")/.."
-dotnet build stubs/ThunderCloudServer/ThunderCloudServer.csproj -v quiet -nologo -clp:NoSummary
-dotnet build stubs/AndroidDevice/AndroidDevice.csproj -v quiet -nologo -clp:NoSummary
+dotnet build stubs/ThunderCloudServer/ThunderCloudServer.csproj -v quiet -nologo -clp:NoSummary -clp:ErrorsOnly
+dotnet build stubs/AndroidDevice/AndroidDevice.csproj -v quiet -nologo -clp:NoSummary -clp:ErrorsOnly
 mkdir -p devices
 (cd stubs/ThunderCloudServer/bin/Debug/net10.0 && exec dotnet ThunderCloudServer.dll) > devices/server.log 2>&1 &
 server=$!
