@@ -15,6 +15,7 @@ namespace SelneVel.Tests
         static Platform()
         {
             Directory.CreateDirectory(Path.Combine(Home, "Documents"));
+            AppDomain.CurrentDomain.ProcessExit += (s, e) => Directory.Delete(Home, true);
             Environment.SetEnvironmentVariable("HOME", Home);
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", null);
             Xamarin.Forms.Forms.Init(new Android.Content.Context(), null);

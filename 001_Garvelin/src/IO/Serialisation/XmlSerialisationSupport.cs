@@ -1,7 +1,5 @@
 using System;
 using System.IO;
-using System.IO.Compression;
-using System.Text;
 using System.Xml.Serialization;
 
 namespace Garvelin.IO.Serialisation
@@ -13,21 +11,15 @@ namespace Garvelin.IO.Serialisation
 	public static class XmlSerialisationSupport
 	{
 		/// <summary>
-		/// With compress set, the text is Base64 of the gzipped XML.
+		/// Compressed replies are unzipped by the callers before they get here, so compress must be
+		/// false.
 		/// </summary>
 		public static T DeserialiseFromString<T> (string xml, bool compress)
 		{
+			if (compress)
+				throw new NotSupportedException ("Unzip the text before deserialising it");
 			if (string.IsNullOrEmpty (xml))
 				throw new ArgumentException ("No XML to deserialise into " + typeof(T).Name);
-
-			if (compress)
-			{
-				using (var zipped = new GZipStream (new MemoryStream (Convert.FromBase64String (xml)), CompressionMode.Decompress))
-				using (var reader = new StreamReader (zipped, Encoding.UTF8))
-				{
-					xml = reader.ReadToEnd ();
-				}
-			}
 
 			using (var reader = new StringReader (xml))
 			{
