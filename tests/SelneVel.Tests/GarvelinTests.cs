@@ -15,6 +15,10 @@ using Xunit;
 
 namespace SelneVel.Tests
 {
+    /// <summary>
+    /// In the Settings collection because the app's tests delete the log file these tests read.
+    /// </summary>
+    [Collection("Settings")]
     public class GarvelinTests
     {
         public GarvelinTests() => Platform.Init();

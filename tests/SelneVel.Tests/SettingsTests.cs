@@ -8,7 +8,8 @@ using Xunit;
 namespace SelneVel.Tests
 {
     /// <summary>
-    /// SettingsManager and NetworkSettings are process-wide, so their tests run one at a time.
+    /// SettingsManager, NetworkSettings, the app and its log file are process-wide, so the tests
+    /// that use them run one at a time.
     /// </summary>
     [CollectionDefinition("Settings", DisableParallelization = true)]
     public class SettingsCollection
