@@ -42,9 +42,6 @@ namespace Plugin.Permissions
         /// <summary>The permissions the dialog on screen asks for, or null.</summary>
         public Permission[] PendingRequest { get; private set; }
 
-        /// <summary>How often the app has opened its settings page.</summary>
-        public int AppSettingsOpened { get; private set; }
-
         public Task<PermissionStatus> CheckPermissionStatusAsync(Permission permission)
         {
             lock (_status)
@@ -94,7 +91,6 @@ namespace Plugin.Permissions
 
         public bool OpenAppSettings()
         {
-            AppSettingsOpened++;
             Console.WriteLine("[device] the app's settings page opens");
             return true;
         }
