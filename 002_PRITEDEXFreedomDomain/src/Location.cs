@@ -63,9 +63,9 @@ namespace PRITEDEX.Freedom.Domain
                     }
                     else
                     {
-                        // Bearings are subtracted directly, so a turn across north (for example
-                        // 359 against 1 degree) depends on how Bearing subtraction wraps.
-                        if (Math.Abs((curBearing - bearing.Value).Degrees) > 1.0f)
+                        // The difference wraps into 0-360, so it is shifted to -180..180 to
+                        // compare the smaller turn either way (359 degrees is a 1 degree turn).
+                        if (Math.Abs(((curBearing - bearing.Value).Degrees + 180f) % 360f - 180f) > 1.0f)
                         {
                             // Add and update reference points.
                             lastInserted = location;
@@ -288,7 +288,7 @@ namespace PRITEDEX.Freedom.Domain
                     // Degrees Decimal Min - with and without symbols.
                     Match degreesMinsMatch =
                         Regex.Match(str,
-                            @"\A([NS])?\s*(\d+)\s*[°|\s]\s*(\d+\.?\d+?)\s*['|\s]\s*([NS])?\s*[,|\s]\s*([EW])?\s*(\d+)\s*[°|\s]\s*(\d+\.?\d+?)\s*['|\s]\s*([EW])?\Z");
+                            @"\A([NS])?\s*(\d+)\s*[°|\s]\s*(\d+\.?\d+?)\s*['|\s]?\s*([NS])?\s*[,|\s]\s*([EW])?\s*(\d+)\s*[°|\s]\s*(\d+\.?\d+?)\s*['|\s]?\s*([EW])?\Z");
                     if (degreesMinsMatch.Success)
                     {
                         int index = 1;

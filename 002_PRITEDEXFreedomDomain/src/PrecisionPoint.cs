@@ -86,11 +86,11 @@ namespace PRITEDEX.Freedom.Domain
                     double lat = double.Parse(m2.Groups["Latitude"].Value);
                     double lon = double.Parse(m2.Groups["Longitude"].Value);
 
-                    // IgnoreCase lets the regex accept "s" and "w", but these checks only compare
-                    // against capitals, so lower-case letters leave the value positive.
-                    if (m2.Groups["LatitudeDirection"].Value == "S" || m2.Groups["LatitudeDirection"].Value == "-")
+                    // IgnoreCase lets the regex accept "s" and "w", so these checks compare in
+                    // capitals.
+                    if (m2.Groups["LatitudeDirection"].Value.ToUpper() == "S" || m2.Groups["LatitudeDirection"].Value == "-")
                         lat *= -1;
-                    if (m2.Groups["LongitudeDirection"].Value == "W" || m2.Groups["LongitudeDirection"].Value == "-")
+                    if (m2.Groups["LongitudeDirection"].Value.ToUpper() == "W" || m2.Groups["LongitudeDirection"].Value == "-")
                         lon *= -1;
                     return new PrecisionPoint(lon, lat);
                 }

@@ -281,9 +281,8 @@ namespace Garvelin.SettingsManager
             get
             {
                 var id = String.Format("{0}:{1} ({2}):{3}", ThunderCloudUserId, ThunderCloudUserAlias, ThunderCloudUsername, ThunderCloudGroupName);
-                // The format always yields at least "-1: ():" even when logged out, so the ": ():"
-                // check below never matches the default id of -1.
-                if (String.IsNullOrEmpty(id) || id == ": ():") return "Unknown.";
+                // Logged out, the format yields "-1: ():".
+                if (String.IsNullOrEmpty(id) || id == "-1: ():") return "Unknown.";
 
                 return id;
             }

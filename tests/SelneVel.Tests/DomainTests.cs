@@ -27,6 +27,9 @@ namespace SelneVel.Tests
 
             var decimalMinutes = Location.Parse("S22 05.6954' E150 11.0'");
             Assert.Equal(-22.0949, decimalMinutes.Latitude, 4);
+            var withoutSymbols = Location.Parse("S22 05.6954 E150 11.0000");
+            Assert.Equal(-22.0949, withoutSymbols.Latitude, 4);
+            Assert.Equal(150.1833, withoutSymbols.Longitude, 4);
 
             var concatenated = Location.Parse("2205S15011E");
             Assert.Equal(-22.0833, concatenated.Latitude, 4);
@@ -92,6 +95,13 @@ namespace SelneVel.Tests
             Assert.Equal(5f, moved.AltitudeMetres);
 
             Assert.Equal(90, CalculationService.GetBearing(0, 0, 0, 1).Degrees, 3);
+
+            // A point 1.1 m off an eastward track is dropped on either side of it.
+            foreach (var side in new[] { 1, -1 })
+            {
+                var track = new List<Location> { new Location(0, 0), new Location(0, 0.001), new Location(side * 0.00001, 0.002), new Location(0, 0.003) };
+                Assert.Equal(2, Location.Interpolate(track).Count);
+            }
         }
 
         [Fact]
@@ -142,6 +152,9 @@ namespace SelneVel.Tests
             var point = PrecisionPoint.FromDMS("5130N00007W");
             Assert.Equal(51.5, point.Y, 4);
             Assert.Equal(-7 / 60.0, point.X, 4);
+            var lowerCase = PrecisionPoint.FromDMS("s33.8688 w151.2093");
+            Assert.Equal(-33.8688, lowerCase.Y, 4);
+            Assert.Equal(-151.2093, lowerCase.X, 4);
             Assert.True(new PrecisionPoint(0, 0).IsEmpty);
         }
     }

@@ -60,6 +60,15 @@ namespace SelneVel.Tests
             Assert.True(enumerator.MoveNext()); Assert.Equal(7, enumerator.Current);
             Assert.True(enumerator.MoveNext()); Assert.False(enumerator.MoveNext());
             enumerator.Reset(); Assert.True(enumerator.MoveNext()); Assert.Equal(7, enumerator.Current);
+
+            // Shrinking a full cache keeps the newest items and disposes only the evicted one.
+            var streams = new[] { new MemoryStream(), new MemoryStream(), new MemoryStream() };
+            var cache = new BubbleCache<int, MemoryStream>(3);
+            for (int i = 0; i < 3; i++) cache.Add(i, streams[i]);
+            cache.MaxItems = 2;
+            Assert.Equal(2, cache.Count);
+            Assert.True(cache.ContainsKey(1) && cache.ContainsKey(2));
+            Assert.Equal(new[] { false, true, true }, streams.Select(s => s.CanRead));
         }
 
         [Fact]
@@ -80,6 +89,12 @@ namespace SelneVel.Tests
             Assert.Equal(12.345f, FastMaths.ParseSingle("12.345", 0, 6), 4);
             Assert.Equal(7, FastMaths.ParseSingle("7.5", 0, 1));
             Assert.Equal(-1.25, FastMaths.ParseDouble("-1.25", 0, 5), 6);
+            Assert.Equal(-0.5f, FastMaths.ParseSingle("-0.5", 0, 4), 4);
+            Assert.Equal(-0.5, FastMaths.ParseDouble("-0.5", 0, 4), 6);
+            Assert.Equal(9, FastMaths.Pow(3, 2));
+            Assert.Equal(1000, FastMaths.Pow(10, 3));
+            Assert.Equal(2, FastMaths.RoundUp(2.0f));
+            Assert.Equal(3, FastMaths.RoundUp(2.1f));
             Assert.Equal(180f, FastMaths.ToDegrees(FastMaths.PI), 3);
             Assert.True(FastMaths.IsPowerOfTwo(8));
             Assert.False(FastMaths.IsPowerOfTwo(0));
@@ -101,6 +116,7 @@ namespace SelneVel.Tests
             Assert.Equal("2:03:04", DateTimeHelper.FormattedTimeSpan(new TimeSpan(1, 2, 3, 4)));
             Assert.Equal("-05:07", TimeSpan.FromSeconds(-307).ToFormattedString(false));
             Assert.Equal("+1:00:00", TimeSpan.FromHours(1).ToFormattedString(false, true));
+            Assert.Equal("-1:30:00", TimeSpan.FromMinutes(-90).ToFormattedString(false));
             Assert.Equal(TimeSpan.FromSeconds(4), TimeSpan.FromSeconds(3.5).RoundSeconds());
             var rounded = new DateTime(2020, 1, 1, 10, 0, 59, 600, DateTimeKind.Utc).RoundSeconds();
             Assert.Equal(new DateTime(2020, 1, 1, 10, 1, 0), rounded);

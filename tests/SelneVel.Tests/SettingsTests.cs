@@ -46,6 +46,7 @@ namespace SelneVel.Tests
             Assert.Equal(-1, SettingsManager.ThunderCloudUserId);
             Assert.Equal("", SettingsManager.ThunderCloudUsername);
             Assert.Equal("", SettingsManager.ThunderCloudGroupName);
+            Assert.Equal("Unknown.", SettingsManager.HockeyAppUserId);
             Assert.True(SettingsManager.RememberMe);
             Assert.Equal("127.0.0.1", SettingsManager.LiveServicesServerIp);
             Assert.Equal(61000, SettingsManager.PeerTrackingPort);

@@ -44,7 +44,7 @@ namespace Garvelin.Common
 
                 _maxItems = value;
                 // Evicts oldest entries at once so Count never exceeds the new limit.
-                FreeSpace();
+                FreeSpace(0);
             }
         }
 
@@ -73,11 +73,11 @@ namespace Garvelin.Common
             _cachedItems[key] = value;
         }
 
-        private void FreeSpace()
+        private void FreeSpace(int room = 1)
         {
             // Evicts from the end of _keys, which holds the oldest entry, disposing values that
-            // are IDisposable before they are dropped.
-            while (_nextFreeLocation >= MaxItems) {
+            // are IDisposable before they are dropped, until room more items fit.
+            while (_nextFreeLocation > MaxItems - room) {
                 int indextoRemove = _nextFreeLocation - 1;
                 if (_cachedItems[_keys[indextoRemove]] is IDisposable toDispose) {
                     toDispose.Dispose();

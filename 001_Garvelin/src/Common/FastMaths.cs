@@ -34,9 +34,7 @@ namespace Garvelin.Common
         }
 
         public static int Pow(int x, int y) {
-            // Only x times 2^(y-1): Pow(3,2) gives 6, not 9; with y of 0 the shift count is -1,
-            // masked to 31.
-            return x << (y - 1);
+            return (int)Math.Pow(x, y);
         }
 
         /// <summary>
@@ -121,9 +119,8 @@ namespace Garvelin.Common
 
             float factor = (float)Math.Pow(10, decimalLength);
             float floatValue = decimalPlaces / factor;
-            // The fraction takes the integer part's sign, so "-0.5" has value 0 and comes out as
-            // +0.5.
-            return value + (value < 0 ? -floatValue : floatValue);
+            // The fraction takes the sign of the text, so "-0.5" comes out as -0.5.
+            return value + (str[start] == '-' ? -floatValue : floatValue);
         }
 
         public static double ParseDouble(string str, int start, int length) {
@@ -141,7 +138,7 @@ namespace Garvelin.Common
 
             double factor = Math.Pow(10, decimalLength);
             double floatValue = decimalPlaces / factor;
-            return value + (value < 0 ? -floatValue : floatValue);
+            return value + (str[start] == '-' ? -floatValue : floatValue);
         }
 
         public static int RoundDown(float f) {
@@ -150,8 +147,8 @@ namespace Garvelin.Common
         }
 
         public static int RoundUp(float f) {
-            // Always adds one, so 2.0 gives 3.
-            return (int)f + 1;
+            // Adds one unless f is whole, so 2.0 gives 2 and 2.1 gives 3.
+            return (int)f == f ? (int)f : (int)f + 1;
         }
 
         public static bool IsPowerOfTwo(uint x)

@@ -18,9 +18,8 @@ namespace Garvelin.iOS.Common
 			var prefix = span.Ticks < 0 ? "-" : showSign ? "+" : "";
 			var absSpan = TimeSpan.FromTicks(Math.Abs(span.Ticks));
 
-			// The check uses the signed span, so negative spans of an hour or more still fall
-			// through to minutes-only unless showHours is set; days are never shown.
-			if(showHours || span.Hours >= 1)
+			// Days are never shown.
+			if(showHours || absSpan.Hours >= 1)
 			{
 				return string.Format("{3}{0:0}:{1:00}:{2:00}", absSpan.Hours, absSpan.Minutes, absSpan.Seconds, prefix);
 			}
