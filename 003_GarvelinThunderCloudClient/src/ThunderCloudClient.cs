@@ -447,11 +447,10 @@ namespace Garvelin.ThunderCloud.Client
             if (response != null)
             {
                 var stream = response.GetResponseStream();
-                // The buffer is sized from the stream length, so this needs a response stream that
-                // reports its length.
-                byte[] buffer = new byte[stream.Length];
-                stream.Read(buffer, 0, (int)stream.Length);
-                return Encoding.UTF8.GetString(buffer);
+                // Copied out whole: on .NET the response stream does not report its length.
+                var buffer = new MemoryStream();
+                stream.CopyTo(buffer);
+                return Encoding.UTF8.GetString(buffer.ToArray());
             }
             return "";
         }
@@ -461,10 +460,10 @@ namespace Garvelin.ThunderCloud.Client
             if (response != null)
             {
                 var stream = response.GetResponseStream();
-                byte[] buffer = new byte[stream.Length];
-                stream.Read(buffer, 0, (int)stream.Length);
+                var buffer = new MemoryStream();
+                stream.CopyTo(buffer);
 
-                return Encoding.UTF8.GetString(buffer);
+                return Encoding.UTF8.GetString(buffer.ToArray());
             }
             return "";
         }

@@ -66,6 +66,10 @@ namespace ThunderCloudServer
                 case CommandPacket command when command.Command == Command.Disconnect:
                     SendToGroup(service, group, senderId, new CommandPacket(DateTime.UtcNow.Ticks, Command.PEER_DISCONNECTED, senderId));
                     break;
+                case LocationPacket first:
+                    AddBreadcrumb(senderId, first.Latitude, first.Longitude, first.Altitude, first.Heading, firstOfConnection);
+                    SendToGroup(service, group, senderId, first);
+                    break;
                 case LocationPacket2 location:
                     AddBreadcrumb(senderId, location.Latitude, location.Longitude, location.Altitude, location.Heading, firstOfConnection);
                     SendToGroup(service, group, senderId, location);

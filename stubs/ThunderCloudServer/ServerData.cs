@@ -1,5 +1,5 @@
 // Stand-in for the ThunderCloud server: the data file it starts from (users, groups, trackers, a
-// supergroup, an orbat, feeds). Loaded with XmlSerializer; all later changes live in memory.
+// supergroup, an orbat, feeds, moving points of interest). Loaded with XmlSerializer; all later changes live in memory.
 using System.Collections.Generic;
 using System.IO;
 using System.Xml.Serialization;
@@ -23,6 +23,8 @@ namespace ThunderCloudServer
         [XmlElement("orbat")] public TcOrbat Orbat { get; set; }
         [XmlArray("AnonymousFeeds"), XmlArrayItem("feed")] public List<Feed> AnonymousFeeds { get; set; }
         [XmlElement] public string ControlMeasures { get; set; }
+        /// <summary>The store GetSharedMovingPois3 answers; nothing uploads moving points of interest.</summary>
+        [XmlElement] public TcPoiStore MovingPointsOfInterest { get; set; } = new TcPoiStore();
 
         /// <summary>The folder of the data file, where feed files are found.</summary>
         [XmlIgnore] public string Folder { get; set; }

@@ -28,7 +28,6 @@ namespace ThunderCloudServer
             public string Xml, CancelReason;
         }
 
-        readonly Dictionary<int, string> _userPois = new Dictionary<int, string>();
         readonly Dictionary<string, string> _sharedPois = new Dictionary<string, string>();
         string _uploadedPois;
         readonly List<Invite> _invites = new List<Invite>();
@@ -61,14 +60,15 @@ namespace ThunderCloudServer
                 ["MoveFile.ashx"] = c =>
                 {
                     var user = Authenticate(c);
-                    var error = user == null ? BadLogin : WithFile(user, c, (set, file) => { file.Path = c["destinationpath"]; });
-                    return Reply.Text(error ?? "OK");
+                    if (user == null) return Reply.Text(BadLogin, 403);
+                    var error = WithFile(user, c, (set, file) => { file.Path = c["destinationpath"]; });
+                    return error == null ? Reply.Text("OK") : Reply.Text(error, 404);
                 },
                 ["GetPois2.ashx"] = c => Authenticate(c) == null ? Reply.Error(BadLogin, true)
                     : Reply.Zip(new ThunderCloudResponse { PoiStore = ReadPoiStore(_uploadedPois ?? EmptyPoiStore) }),
                 ["GetSharedPois2.ashx"] = c => Reply.Zip(SharedPois("SharePois2.ashx")),
-                ["GetSharedPois3.ashx"] = c => Authenticate(c) == null ? Reply.Error(BadLogin, true) : Reply.Zip(SharedPois("SharePois3.ashx")),
-                ["GetSharedMovingPois3.ashx"] = c => Authenticate(c) == null ? Reply.Error(BadLogin, true) : Reply.Zip(SharedPois("moving")),
+                ["GetSharedPois3.ashx"] = c => Authenticate(c) == null ? Reply.Text(BadLogin, 403) : Reply.Zip(SharedPois("SharePois3.ashx")),
+                ["GetSharedMovingPois3.ashx"] = c => Authenticate(c) == null ? Reply.Text(BadLogin, 403) : Reply.Zip(Reply.ToXml(_data.MovingPointsOfInterest, "PointsOfInterestStore")),
                 ["SharePois2.ashx"] = c => StorePois(c, xml => _sharedPois["SharePois2.ashx"] = xml),
                 ["SharePois3.ashx"] = c => StorePois(c, xml => _sharedPois["SharePois3.ashx"] = xml),
                 ["UploadPois2.ashx"] = c => StorePois(c, xml => _uploadedPois = xml),
@@ -155,7 +155,7 @@ namespace ThunderCloudServer
 
         Reply UploadLog(Call call)
         {
-            if (Authenticate(call) == null) return Reply.Error(BadLogin, false);
+            if (Authenticate(call) == null) return Reply.Text(BadLogin, 403);
             UploadedLogs[call.Unzip().Name] = call.Body;
             return Reply.Text("OK");
         }
@@ -217,11 +217,11 @@ namespace ThunderCloudServer
         Reply ShareFile(Call call)
         {
             var user = Authenticate(call);
-            if (user == null) return Reply.Text(BadLogin);
+            if (user == null) return Reply.Text(BadLogin, 403);
             UserFile original = null;
             UserFileset from = null;
             var error = WithFile(user, call, (set, file) => { from = set; original = file; });
-            if (error != null) return Reply.Text(error);
+            if (error != null) return Reply.Text(error, 404);
             if (SharedFilesets(user.GroupId).Any(s => s.Category == from.Category && s.Files.Any(f => f.Name == original.Name && f.Path == original.Path)))
                 return Reply.Text("File already shared by someone else");
 

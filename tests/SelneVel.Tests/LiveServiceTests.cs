@@ -99,18 +99,39 @@ namespace SelneVel.Tests
             Assert.True(refused.Wait(10000));
         }
 
+        /// <summary>A bare connection to the location service, for packets the app's clients never send.</summary>
+        SocketClient ConnectRaw(int id)
+        {
+            var raw = new SocketClient(new TcpClient(AddressFamily.InterNetwork), 8192);
+            var established = new ManualResetEventSlim();
+            raw.MessageArrived += (s, e) => { if (Packet.PacketFromBytes(e.Data) is CommandPacket c && c.Command == Command.ConnectionEstablished) established.Set(); };
+            raw.Connected += (s, e) => raw.SendPacket(new CommandPacket(DateTime.UtcNow.Ticks, Command.Connect, id).ToBytes());
+            raw.Connect(new IPEndPoint(IPAddress.Loopback, _fixture.Server.LocationPort));
+            Assert.True(established.Wait(10000));
+            return raw;
+        }
+
+        [Fact]
+        public void FirstFormatLocations_ReachTheGroupAndTheTrail()
+        {
+            var bob = new Receiver();
+            WaitUntil(Location(2, bob).ConnectionActive);
+
+            var dave = ConnectRaw(4);
+            dave.SendPacket(new LocationPacket(DateTime.UtcNow.Ticks, 4, 50.8f, -1.1f, 12, 45, 2, 3).ToBytes());
+            Assert.True(bob.Updates.TryTake(out var update, 10000));
+            Assert.Equal((4, 50.8f, -1.1f, 12f), (update.Id, update.Latitude, update.Longitude, ((PeerUpdateData)update).Altitude));
+            Assert.Equal(50.8f, Wait<ThunderCloudResponse>(cb => ThunderCloudClient.GetBreadcrumbs("bob", "bob1", cb)).Breadcrumbs.Single(t => t.UserId == 4).Points.Single().Lat);
+            dave.Close();
+        }
+
         [Fact]
         public void G4sCellFixes_AreDroppedSoonAfterAGpsFix()
         {
             var bob = new Receiver();
             WaitUntil(Location(2, bob).ConnectionActive);
 
-            var tracker = new SocketClient(new TcpClient(AddressFamily.InterNetwork), 8192);
-            var established = new ManualResetEventSlim();
-            tracker.MessageArrived += (s, e) => { if (Packet.PacketFromBytes(e.Data) is CommandPacket c && c.Command == Command.ConnectionEstablished) established.Set(); };
-            tracker.Connected += (s, e) => tracker.SendPacket(new CommandPacket(DateTime.UtcNow.Ticks, Command.Connect, 500).ToBytes());
-            tracker.Connect(new IPEndPoint(IPAddress.Loopback, _fixture.Server.LocationPort));
-            Assert.True(established.Wait(10000));
+            var tracker = ConnectRaw(500);
 
             void Fix(string name, byte fixType) => tracker.SendPacket(new G4sLocationPacket(DateTime.UtcNow.Ticks, 500, name, 52, 1, 180, 3, fixType, 10).ToBytes());
             Fix("G4S-1", 1);

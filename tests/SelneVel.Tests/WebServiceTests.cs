@@ -79,7 +79,7 @@ namespace SelneVel.Tests
             Assert.Contains("User caption: caption", TextZipper.UnzipContent(zip));
 
             SignIn(1, "alice", "wrong");
-            Wait<ThunderCloudClient.LogfileUploadStatus>(cb => ThunderCloudClient.UploadLogFile("caption", cb));
+            Assert.NotEqual(ThunderCloudClient.LogfileUploadStatus.OK, Wait<ThunderCloudClient.LogfileUploadStatus>(cb => ThunderCloudClient.UploadLogFile("caption", cb)));
             Assert.Single(_fixture.Server.UploadedLogs);
         }
 
@@ -90,14 +90,18 @@ namespace SelneVel.Tests
             Assert.Equal("coast.gpx", filesets.Filesets.Single().Files.Single().Name);
             Assert.Empty(ThunderCloudClient.GetUserFilesets("alice", "alice1", "maps").Filesets);
 
-            Assert.True(ThunderCloudClient.ShareUserFile("alice", "alice1", "routes", "routes", "coast.gpx", out var permanent));
+            Assert.False(ThunderCloudClient.ShareUserFile("alice", "wrong", "routes", "routes", "coast.gpx", out var permanent));
+            Assert.False(permanent);
+            Assert.True(ThunderCloudClient.ShareUserFile("alice", "alice1", "routes", "routes", "coast.gpx", out permanent));
             var shared = ThunderCloudClient.GetUserFilesets("bob", "bob1", "routes").Filesets.Single();
             Assert.Equal(Path.Combine("SharedData", "10", "Routes"), shared.Destination);
             Assert.False(ThunderCloudClient.ShareUserFile("alice", "alice1", "routes", "routes", "coast.gpx", out permanent));
             Assert.True(permanent);
 
             Assert.Null(Wait<ThunderCloudResponse>(cb => ThunderCloudClient.RenameUserFile("alice", "alice1", "routes", "routes", "coast.gpx", "shore.gpx", cb)).Error);
+            Assert.False(ThunderCloudClient.MoveUserFile("alice", "wrong", "routes", "routes", "shore.gpx", "archive"));
             Assert.True(ThunderCloudClient.MoveUserFile("alice", "alice1", "routes", "routes", "shore.gpx", "archive"));
+            Assert.False(ThunderCloudClient.MoveUserFile("alice", "alice1", "routes", "routes", "shore.gpx", "archive"));
             var file = ThunderCloudClient.GetUserFilesets("alice", "alice1", "routes").Filesets.First(s => !s.Shared).Files.Single();
             Assert.Equal(("shore.gpx", "archive"), (file.Name, file.Path));
 
@@ -115,10 +119,14 @@ namespace SelneVel.Tests
 
             Assert.Null(ThunderCloudClient.SharePointsOfInterestXml3("alice", "alice1", Poi).Error);
             Assert.Equal(Poi, ThunderCloudClient.GetSharedPointsOfInterestXml3("bob", "bob1"));
+            Assert.Equal("", ThunderCloudClient.GetSharedPointsOfInterestXml3("bob", "wrong"));
             Assert.DoesNotContain("Camp", ThunderCloudClient.GetSharedPointsOfInterestXml("bob", "bob1"));
             Assert.Null(ThunderCloudClient.SharePointsOfInterestXml2("alice", "alice1", Poi).Error);
             Assert.Equal(Poi, ThunderCloudClient.GetSharedPointsOfInterestXml("bob", "bob1"));
-            Assert.DoesNotContain("Camp", ThunderCloudClient.GetSharedMovingPointsOfInterestXml3("bob", "bob1"));
+            // The moving ones come from the data file.
+            var moving = ThunderCloudClient.GetSharedMovingPointsOfInterestXml3("bob", "bob1");
+            Assert.Contains("Safety boat", moving);
+            Assert.Contains("Support vehicle", moving);
             Assert.NotNull(ThunderCloudClient.SharePointsOfInterestXml2("alice", "alice1", "<notpois/>").Error);
         }
 
