@@ -1,5 +1,6 @@
 // Stand-in for the ThunderCloud server: the data file it starts from (users, groups, trackers, a
-// supergroup, an orbat, feeds, moving points of interest). Loaded with XmlSerializer; all later changes live in memory.
+// supergroup, an orbat, feeds, moving points of interest). Loaded with XmlSerializer; all later
+// changes live in memory.
 using System.Collections.Generic;
 using System.IO;
 using System.Xml.Serialization;
