@@ -681,10 +681,8 @@ namespace Garvelin.ThunderCloud.Client
             {
                 if (InternetConnectionStatus.HasInternetConnection)
                 {
-                    // Blocks on the HTTP task. postParams is not sent here, so only the zipped
-                    // body reaches the server. A failed upload returns null, which UnzipContent
-                    // turns into "No results returned".
-                    var content = UnzipContent(UploadByteArray(url, data).Result);
+                    // The key travels with the zipped body. A failed upload throws a WebException.
+                    var content = UnzipContent(ObbetixWebClient.ObbetixUploadData(url, postParams, data));
 
                     if (!string.IsNullOrEmpty(content))
                     {
@@ -993,8 +991,7 @@ namespace Garvelin.ThunderCloud.Client
         }
 
         /// <summary>
-        /// The key is built but not sent. The GET carries no credentials. Any failure gives an
-        /// empty string.
+        /// Any failure gives an empty string.
         /// </summary>
         public static string GetSharedPointsOfInterestXml(string username, string password)
         {
@@ -1003,9 +1000,7 @@ namespace Garvelin.ThunderCloud.Client
             byte[] buffer = null;
             try
             {
-                // A failed download returns null here rather than throwing, so it reaches the null
-                // check below unlogged.
-                buffer = DownloadByteArray(url);
+                buffer = ObbetixWebClient.ObbetixDownloadData(url, data);
             }
             catch (WebException e)
             {

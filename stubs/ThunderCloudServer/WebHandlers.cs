@@ -28,8 +28,8 @@ namespace ThunderCloudServer
             public string Xml, CancelReason;
         }
 
-        readonly Dictionary<string, string> _sharedPois = new Dictionary<string, string>();
-        string _uploadedPois;
+        readonly Dictionary<(string Store, int GroupId), string> _sharedPois = new Dictionary<(string, int), string>();
+        readonly Dictionary<int, string> _uploadedPois = new Dictionary<int, string>();
         readonly List<Invite> _invites = new List<Invite>();
         readonly Dictionary<int, Gar> _gars = new Dictionary<int, Gar>();
         readonly Dictionary<int, List<(DateTime Time, BreadcrumbPoint Point)>> _trails = new Dictionary<int, List<(DateTime, BreadcrumbPoint)>>();
@@ -64,14 +64,16 @@ namespace ThunderCloudServer
                     var error = WithFile(user, c, (set, file) => { file.Path = c["destinationpath"]; });
                     return error == null ? Reply.Text("OK") : Reply.Text(error, 404);
                 },
-                ["GetPois2.ashx"] = c => Authenticate(c) == null ? Reply.Error(BadLogin, true)
-                    : Reply.Zip(new ThunderCloudResponse { PoiStore = ReadPoiStore(_uploadedPois ?? EmptyPoiStore) }),
-                ["GetSharedPois2.ashx"] = c => Reply.Zip(SharedPois("SharePois2.ashx")),
-                ["GetSharedPois3.ashx"] = c => Authenticate(c) == null ? Reply.Text(BadLogin, 403) : Reply.Zip(SharedPois("SharePois3.ashx")),
+                ["GetPois2.ashx"] = c => WithUser(c, u => Reply.Zip(new ThunderCloudResponse
+                {
+                    PoiStore = ReadPoiStore(_uploadedPois.TryGetValue(u.Id, out var xml) ? xml : EmptyPoiStore),
+                })),
+                ["GetSharedPois2.ashx"] = c => WithUser(c, u => Reply.Zip(SharedPois("SharePois2.ashx", u.GroupId))),
+                ["GetSharedPois3.ashx"] = c => WithUser(c, u => Reply.Zip(SharedPois("SharePois3.ashx", u.GroupId))),
                 ["GetSharedMovingPois3.ashx"] = c => Authenticate(c) == null ? Reply.Text(BadLogin, 403) : Reply.Zip(Reply.ToXml(_data.MovingPointsOfInterest, "PointsOfInterestStore")),
-                ["SharePois2.ashx"] = c => StorePois(c, xml => _sharedPois["SharePois2.ashx"] = xml),
-                ["SharePois3.ashx"] = c => StorePois(c, xml => _sharedPois["SharePois3.ashx"] = xml),
-                ["UploadPois2.ashx"] = c => StorePois(c, xml => _uploadedPois = xml),
+                ["SharePois2.ashx"] = c => StorePois(c, (u, xml) => _sharedPois[("SharePois2.ashx", u.GroupId)] = xml),
+                ["SharePois3.ashx"] = c => StorePois(c, (u, xml) => _sharedPois[("SharePois3.ashx", u.GroupId)] = xml),
+                ["UploadPois2.ashx"] = c => StorePois(c, (u, xml) => _uploadedPois[u.Id] = xml),
                 ["GetGroup.ashx"] = GetGroup,
                 ["GetGroupUsers.ashx"] = GetGroupUsers,
                 ["GetContainers.ashx"] = GetContainers,
@@ -242,10 +244,17 @@ namespace ThunderCloudServer
         static TcPoiStore ReadPoiStore(string xml) =>
             (TcPoiStore)new XmlSerializer(typeof(TcPoiStore), new XmlRootAttribute("PointsOfInterestStore")).Deserialize(new StringReader(xml));
 
-        string SharedPois(string store) => _sharedPois.TryGetValue(store, out var xml) ? xml : EmptyPoiStore;
+        string SharedPois(string store, int groupId) => _sharedPois.TryGetValue((store, groupId), out var xml) ? xml : EmptyPoiStore;
 
-        /// <summary>The POI uploads carry no key: the zip's XML becomes the store.</summary>
-        Reply StorePois(Call call, Action<string> store)
+        /// <summary>Answers a refused log-in with 403, as the service does for the POI calls.</summary>
+        Reply WithUser(Call call, Func<ServerUser, Reply> reply)
+        {
+            var user = Authenticate(call);
+            return user == null ? Reply.Text(BadLogin, 403) : reply(user);
+        }
+
+        /// <summary>The key names the user; the zip's XML becomes the store.</summary>
+        Reply StorePois(Call call, Action<ServerUser, string> store) => WithUser(call, user =>
         {
             string xml;
             try
@@ -257,9 +266,9 @@ namespace ThunderCloudServer
             {
                 return Reply.Error("Not a points of interest store: " + e.Message, true);
             }
-            store(xml);
+            store(user, xml);
             return Reply.Ok(true);
-        }
+        });
 
         Reply GetGroup(Call call)
         {
@@ -475,7 +484,7 @@ namespace ThunderCloudServer
             }
         }
 
-        /// <summary>The GAR upload carries no key: its entry name "GAR-&lt;userId&gt; ..." names the user.</summary>
+        /// <summary>The GAR upload's key is not read: its entry name "GAR-&lt;userId&gt; ..." names the user.</summary>
         Reply UploadGar(Call call)
         {
             try

@@ -116,13 +116,20 @@ namespace SelneVel.Tests
             Assert.Null(ThunderCloudClient.UploadUserPointsOfInterestXmlAsync2("alice", "alice1", Poi).Error);
             var mine = ThunderCloudClient.GetUserPointsOfInterestXml2("alice", "alice1");
             Assert.Equal(("Camp", TcPointOfInterestType.Campsite), (mine.PoiStore.PointsOfInterest.Single().Name, mine.PoiStore.PointsOfInterest.Single().Type));
+            Assert.Empty(ThunderCloudClient.GetUserPointsOfInterestXml2("bob", "bob1").PoiStore.PointsOfInterest);
 
+            var refused = ThunderCloudClient.SharePointsOfInterestXml3("alice", "wrong", Poi);
+            Assert.Equal((403, true), (refused.ErrorCode, refused.Error != null));
+            Assert.DoesNotContain("Camp", ThunderCloudClient.GetSharedPointsOfInterestXml3("bob", "bob1"));
             Assert.Null(ThunderCloudClient.SharePointsOfInterestXml3("alice", "alice1", Poi).Error);
             Assert.Equal(Poi, ThunderCloudClient.GetSharedPointsOfInterestXml3("bob", "bob1"));
+            Assert.DoesNotContain("Camp", ThunderCloudClient.GetSharedPointsOfInterestXml3("carol", "carol1"));
             Assert.Equal("", ThunderCloudClient.GetSharedPointsOfInterestXml3("bob", "wrong"));
             Assert.DoesNotContain("Camp", ThunderCloudClient.GetSharedPointsOfInterestXml("bob", "bob1"));
             Assert.Null(ThunderCloudClient.SharePointsOfInterestXml2("alice", "alice1", Poi).Error);
             Assert.Equal(Poi, ThunderCloudClient.GetSharedPointsOfInterestXml("bob", "bob1"));
+            Assert.DoesNotContain("Camp", ThunderCloudClient.GetSharedPointsOfInterestXml("carol", "carol1"));
+            Assert.Equal("", ThunderCloudClient.GetSharedPointsOfInterestXml("nobody", "x"));
             // The moving ones come from the data file.
             var moving = ThunderCloudClient.GetSharedMovingPointsOfInterestXml3("bob", "bob1");
             Assert.Contains("Safety boat", moving);
