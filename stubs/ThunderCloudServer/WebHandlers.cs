@@ -70,7 +70,7 @@ namespace ThunderCloudServer
                 })),
                 ["GetSharedPois2.ashx"] = c => WithUser(c, u => Reply.Zip(SharedPois("SharePois2.ashx", u.GroupId))),
                 ["GetSharedPois3.ashx"] = c => WithUser(c, u => Reply.Zip(SharedPois("SharePois3.ashx", u.GroupId))),
-                ["GetSharedMovingPois3.ashx"] = c => Authenticate(c) == null ? Reply.Text(BadLogin, 403) : Reply.Zip(Reply.ToXml(_data.MovingPointsOfInterest, "PointsOfInterestStore")),
+                ["GetSharedMovingPois3.ashx"] = c => WithUser(c, u => Reply.Zip(Reply.ToXml(_data.MovingPointsOfInterest, "PointsOfInterestStore"))),
                 ["SharePois2.ashx"] = c => StorePois(c, (u, xml) => _sharedPois[("SharePois2.ashx", u.GroupId)] = xml),
                 ["SharePois3.ashx"] = c => StorePois(c, (u, xml) => _sharedPois[("SharePois3.ashx", u.GroupId)] = xml),
                 ["UploadPois2.ashx"] = c => StorePois(c, (u, xml) => _uploadedPois[u.Id] = xml),
