@@ -484,23 +484,21 @@ namespace ThunderCloudServer
             }
         }
 
-        /// <summary>The GAR upload's key is not read: its entry name "GAR-&lt;userId&gt; ..." names the user.</summary>
-        Reply UploadGar(Call call)
+        /// <summary>The key names the user the GAR is filed under; the zip's one XML entry is the GAR.</summary>
+        Reply UploadGar(Call call) => WithUser(call, user =>
         {
             try
             {
-                var (name, xml) = call.Unzip();
-                var userId = int.Parse(name.Substring(4, name.IndexOf(' ') - 4));
-                if (FindUser(userId) == null) return Reply.Error("Unknown user " + userId, true);
+                var xml = call.Unzip().Text;
                 var id = _gars.Count + 1;
-                _gars[id] = new Gar { UserId = userId, Xml = xml };
+                _gars[id] = new Gar { UserId = user.Id, Xml = xml };
                 return Reply.Zip(new ThunderCloudResponse { Status = "OK", Tag = id.ToString() });
             }
             catch (Exception e)
             {
                 return Reply.Error("Not a GAR upload: " + e.Message, true);
             }
-        }
+        });
 
         Reply FeedFile(Call call)
         {

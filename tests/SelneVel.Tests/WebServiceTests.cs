@@ -216,6 +216,11 @@ namespace SelneVel.Tests
             Assert.Null(uploaded.Error);
             Assert.Null(ThunderCloudClient.CancelGARAsync("bob", "bob1", uploaded.Tag, "weather").Error);
             Assert.Equal("Unknown GAR 42", ThunderCloudClient.CancelGARAsync("bob", "bob1", "42", "weather").Error);
+            var refused = ThunderCloudClient.UploadGARAsync("bob", "bob-wrong", "<gar />");
+            Assert.Equal((403, true), (refused.ErrorCode, refused.Error != null));
+            SignIn(1, "alice", "alice1");
+            var bobs = ThunderCloudClient.UploadGARAsync("bob", "bob1", "<gar />");
+            Assert.Null(ThunderCloudClient.CancelGARAsync("bob", "bob1", bobs.Tag, "weather").Error);
         }
 
         [Fact]
