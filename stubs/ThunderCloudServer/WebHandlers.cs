@@ -484,7 +484,7 @@ namespace ThunderCloudServer
             }
         }
 
-        /// <summary>The key names the user the GAR is filed under; the zip's one XML entry is the GAR.</summary>
+        /// <summary>The key names the user the GAR is filed under; the zip's first entry is the GAR.</summary>
         Reply UploadGar(Call call) => WithUser(call, user =>
         {
             try
