@@ -69,6 +69,12 @@ namespace SelneVel.Tests
             Assert.Equal(2, cache.Count);
             Assert.True(cache.ContainsKey(1) && cache.ContainsKey(2));
             Assert.Equal(new[] { false, true, true }, streams.Select(s => s.CanRead));
+
+            // A key added twice is held once, so pushing it out later evicts it once.
+            var repeated = new BubbleCache<int, string>(2);
+            repeated.Add(1, "a"); repeated.Add(1, "b"); repeated.Add(2, "c"); repeated.Add(3, "d");
+            Assert.Equal(2, repeated.Count);
+            Assert.True(repeated.ContainsKey(2) && repeated.ContainsKey(3));
         }
 
         [Fact]
@@ -101,7 +107,8 @@ namespace SelneVel.Tests
             Assert.Equal(1024, FastMaths.Pow2(10));
             Assert.Equal(2, FastMaths.Smallest(5, 2, 9));
             Assert.Equal(9, FastMaths.Largest(5, 2, 9));
-            Assert.Equal(-1, FastMaths.RoundDown(-1.5f));
+            Assert.Equal(-2, FastMaths.RoundDown(-1.5f));
+            Assert.Equal(-1, FastMaths.RoundUp(-1.5f));
         }
 
         [Fact]
@@ -153,6 +160,8 @@ namespace SelneVel.Tests
             var box = new Polygon(new PointF(0, 0), new PointF(0, 2), new PointF(2, 2), new PointF(2, 0));
             Assert.True(box.IntersectsLine(new List<PointF> { new PointF(-1, 1), new PointF(1, 1) }));
             Assert.False(box.IntersectsLine(new List<PointF> { new PointF(3, 3), new PointF(4, 4) }));
+            // Crosses only the closing edge, from (2,0) back to (0,0).
+            Assert.True(box.IntersectsLine(new List<PointF> { new PointF(1, -1), new PointF(1, 1) }));
             Assert.True(box.IntersectsOrContainsLine(new List<PointF> { new PointF(0.5f, 0.5f), new PointF(1, 1) }));
             Assert.True(box.IntersectsWith(new Polygon(new PointF(1, 1), new PointF(1, 3), new PointF(3, 3), new PointF(3, 1))));
             Assert.False(box.IntersectsWith(new Polygon(new PointF(5, 5), new PointF(5, 6), new PointF(6, 6), new PointF(6, 5))));

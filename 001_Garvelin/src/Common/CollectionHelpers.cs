@@ -60,11 +60,15 @@ namespace Garvelin.Common
 
         public void Add(T key, TV value)
         {
+            // A key already present first gives up its old slot in _keys, so it is held only once.
+            int oldSlot = Array.IndexOf(_keys, key, 0, _nextFreeLocation);
+            if (oldSlot >= 0) {
+                _nextFreeLocation--;
+                Array.Copy(_keys, oldSlot + 1, _keys, oldSlot, _nextFreeLocation - oldSlot);
+            }
             // Must run before the shift so the array has a free slot; in a full cache of 3 the
             // oldest key goes and the rest move to slots 1 and 2.
             FreeSpace();
-            // Adding a key already present leaves its old slot in _keys as well, so that key is
-            // counted twice.
             for (int i = _nextFreeLocation; i > 0; i--) {
                 _keys[i] = _keys[i - 1];
             }

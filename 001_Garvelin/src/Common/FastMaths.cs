@@ -81,8 +81,9 @@ namespace Garvelin.Common
             // No checks: any character is read as char minus '0', so "1a" gives 59; overflow wraps
             // silently.
             int end = start + length;
-            // A leading '-' is skipped and then applied to the total, so "-42" gives -42.
-            bool negativeNumber = str[start] == '-';
+            // A leading '-' is skipped and then applied to the total, so "-42" gives -42. An empty
+            // span, such as the fraction of "12.", gives 0.
+            bool negativeNumber = length > 0 && str[start] == '-';
             if (negativeNumber) start++;
 
             int value = 0;
@@ -142,13 +143,13 @@ namespace Garvelin.Common
         }
 
         public static int RoundDown(float f) {
-            // Truncates toward zero, so -1.5 becomes -1.
-            return (int)f;
+            // Rounds toward negative infinity, so -1.5 becomes -2.
+            return (int)Math.Floor(f);
         }
 
         public static int RoundUp(float f) {
-            // Adds one unless f is whole, so 2.0 gives 2 and 2.1 gives 3.
-            return (int)f == f ? (int)f : (int)f + 1;
+            // Rounds toward positive infinity, so 2.0 gives 2, 2.1 gives 3 and -1.5 gives -1.
+            return (int)Math.Ceiling(f);
         }
 
         public static bool IsPowerOfTwo(uint x)

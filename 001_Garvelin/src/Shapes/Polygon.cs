@@ -46,10 +46,12 @@ namespace Garvelin.Shapes
                 // Line intersect points
                 PointF endA = linePoints[i - 1];
                 PointF endB = linePoints[i];
-                for (int j = 1; j < _points.Count; j++)
+                // j runs one past the last vertex and wraps to the first, so the closing edge is
+                // tested too.
+                for (int j = 1; j <= _points.Count; j++)
                 {
                     PointF startA = Points[j - 1];
-                    PointF startB = Points[j];
+                    PointF startB = Points[j % _points.Count];
                     if (LinesIntersect(startA.X, startA.Y, startB.X, startB.Y, endA.X, endA.Y, endB.X, endB.Y))
                     {
                         return true;

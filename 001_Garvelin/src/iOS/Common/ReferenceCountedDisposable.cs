@@ -27,7 +27,7 @@ namespace Garvelin.iOS.Common
 			// The decrement and the dispose happen under one lock so only one caller disposes.
 			lock(this)
 			{
-				this._refCount--;
+				Interlocked.Decrement(ref this._refCount);
 
 				if(this.IsDisposed && this._obj != null)
 				{
