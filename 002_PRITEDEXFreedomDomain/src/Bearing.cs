@@ -333,14 +333,12 @@ namespace PRITEDEX.Freedom.Domain
         /// <summary>
         /// Gets the shortest between this Bearing and another.
         /// </summary>
-        /// <remarks>Negative bearings cause issues as they are relative to they see the 360 deg angle
-        /// as a small angle.</remarks>
         /// <param name="b"></param>
         /// <returns></returns>
         public Bearing SmallestBetween(Bearing b)
         {
-            // Raw values are used, e.g. 10 and 350 differ by 340, which folds to 20.
-            float deg = b._degrees - _degrees;
+            // Normalised values are used, e.g. 10 and 350 differ by 340, which folds to 20.
+            float deg = b.Degrees - Degrees;
             if (deg < 0)
                 deg *= -1;
             if (deg > 180)

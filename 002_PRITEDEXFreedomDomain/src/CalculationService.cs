@@ -153,9 +153,9 @@ namespace PRITEDEX.Freedom.Domain
 
             double lat2 = Math.Asin(sinlat1 * cosD + cosLat1 * sinD * Math.Cos(brngRad));
             double lon2 = lon1 + Math.Atan2(Math.Sin(brngRad) * sinD * cosLat1, cosD - sinlat1 * Math.Sin(lat2));
-            // Shifts by π, wraps at 2π and shifts back. For example, a raw 190° comes out as
-            // -170°.
-            lon2 = (lon2 + Math.PI) % (Math.PI*2) - Math.PI;
+            // Shifts by π, wraps at 2π (also when negative) and shifts back. For example, a raw
+            // 190° comes out as -170° and a raw -190° as 170°.
+            lon2 = ((lon2 + Math.PI) % (Math.PI*2) + Math.PI*2) % (Math.PI*2) - Math.PI;
 
             return new Location(ToDegrees(lat2), ToDegrees(lon2), startPoint.AltitudeMetres);
         }
@@ -181,7 +181,7 @@ namespace PRITEDEX.Freedom.Domain
 
             double lat2 = Math.Asin(sinlat1 * cosD + cosLat1 * sinD * Math.Cos(brngRad));
             double lon2 = lon1 + Math.Atan2(Math.Sin(brngRad) * sinD * cosLat1, cosD - sinlat1 * Math.Sin(lat2));
-            lon2 = (lon2 + Math.PI) % (Math.PI * 2) - Math.PI;
+            lon2 = ((lon2 + Math.PI) % (Math.PI * 2) + Math.PI * 2) % (Math.PI * 2) - Math.PI;
 
             // Math.Round rounds halves to even, so 2.5° becomes 2.
             return new Point((int)Math.Round(ToDegrees(lat2)), (int)Math.Round(ToDegrees(lon2)));

@@ -63,14 +63,14 @@ namespace PRITEDEX.Freedom.Domain
         }
 
         /// <summary>
-        /// Duplicates are dropped by Contains, which uses the wrapper's equality; the result has no
-        /// enum type set.
+        /// Duplicates are dropped by Contains, which uses the wrapper's equality; the result's enum
+        /// type is T.
         /// </summary>
         [NotNull]
         public static EnumWrapper FromCollection<T>([NotNull] IEnumerable<T> items)
         {
             var type = typeof(T);
-            EnumWrapper wrapper = new EnumWrapper();
+            EnumWrapper wrapper = new EnumWrapper { _wrappedEnumType = type };
             foreach (var item in items)
             {
                 var itemWrapper = EnumFieldWrapper.GenerateFieldWrapper(type, item);

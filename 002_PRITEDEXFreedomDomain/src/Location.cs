@@ -116,9 +116,9 @@ namespace PRITEDEX.Freedom.Domain
                 {
                     // Add a location if the distance from the last added is far enough.
                     float thisDistance = CalculationService.DistanceBetween(lastInserted, location).Metres;
-                    // While lastDistance is zero, each point only records its distance and is not
-                    // added.
-                    if (lastDistance == 0.0f)
+                    // While lastDistance is zero, a point within 3 pixels only records its distance
+                    // and is not added.
+                    if (lastDistance == 0.0f && (thisDistance / metersPerPixel) <= 3)
                     {
                         lastDistance = thisDistance;
                     }
@@ -475,11 +475,10 @@ namespace PRITEDEX.Freedom.Domain
         /// </summary>
         public static Location Parse(string latitudeDecimalMinutes, string longitudeDecimalMinutes)
         {
-            // double.Parse here uses the current culture, unlike the invariant culture used by the
-            // single-string Parse.
+            // The invariant culture reads the dot, as the single-string Parse does.
             return new Location(
-                DecimalMinutesToDecimalDegrees(double.Parse(latitudeDecimalMinutes)),
-                DecimalMinutesToDecimalDegrees(double.Parse(longitudeDecimalMinutes)));
+                DecimalMinutesToDecimalDegrees(double.Parse(latitudeDecimalMinutes, CultureInfo.InvariantCulture)),
+                DecimalMinutesToDecimalDegrees(double.Parse(longitudeDecimalMinutes, CultureInfo.InvariantCulture)));
         }
 
         /// <summary>

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Globalization;
 using System.Text.RegularExpressions;
 using System.Xml.Serialization;
 
@@ -81,10 +82,9 @@ namespace PRITEDEX.Freedom.Domain
                 Match m2 = Regex.Match(stringInLatLongFormat, @"(?<LatitudeDirection>[\+\-NS])?(?<Latitude>\d+\.\d+)\s+(?<LongitudeDirection>[\+\-EW])?(?<Longitude>\d+\.\d+)", RegexOptions.IgnoreCase);
                 if (m2.Success)
                 {
-                    // Uses the current culture, so a machine that uses a comma decimal separator
-                    // may reject "14.5".
-                    double lat = double.Parse(m2.Groups["Latitude"].Value);
-                    double lon = double.Parse(m2.Groups["Longitude"].Value);
+                    // The invariant culture reads the dot whatever the machine's culture.
+                    double lat = double.Parse(m2.Groups["Latitude"].Value, CultureInfo.InvariantCulture);
+                    double lon = double.Parse(m2.Groups["Longitude"].Value, CultureInfo.InvariantCulture);
 
                     // IgnoreCase lets the regex accept "s" and "w", so these checks compare in
                     // capitals.

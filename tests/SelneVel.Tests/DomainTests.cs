@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Xml.Serialization;
@@ -34,6 +35,18 @@ namespace SelneVel.Tests
             var concatenated = Location.Parse("2205S15011E");
             Assert.Equal(-22.0833, concatenated.Latitude, 4);
             Assert.Equal(150.1833, concatenated.Longitude, 4);
+
+            // Degrees and decimal minutes with a dot, on a machine whose decimal separator is a comma.
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                var pair = Location.Parse("5130.00", "-00007.50");
+                Assert.Equal(51.5, pair.Latitude, 6);
+                Assert.Equal(-0.125, pair.Longitude, 6);
+                Assert.Equal(-33.8688, PrecisionPoint.FromDMS("S33.8688 E151.2093").Y, 4);
+            }
+            finally { CultureInfo.CurrentCulture = culture; }
 
             Assert.Null(Location.Parse("nowhere"));
             Assert.False(new Location(91, 0).IsValid);
@@ -73,6 +86,8 @@ namespace SelneVel.Tests
             Assert.Equal(CompassPoint.North, Bearing.FromDegrees(350).GetCompassPoint());
             Assert.Equal(CompassPoint.SouthEast, Bearing.FromDegrees(130).GetCompassPoint());
             Assert.Equal(20, Bearing.FromDegrees(350).SmallestBetween(Bearing.FromDegrees(10)).Degrees, 3);
+            // The reciprocal of 10 is held as a raw -170, which is 190.
+            Assert.Equal(10, Bearing.FromDegrees(10).Reciprocal.SmallestBetween(Bearing.FromDegrees(200)).Degrees, 3);
         }
 
         [Fact]
@@ -87,6 +102,10 @@ namespace SelneVel.Tests
             Assert.Equal(0, east.Latitude, 4);
             Assert.Equal(1, east.Longitude, 3);
             Assert.False(CalculationService.tooBigRange);
+            // Westward across the antimeridian the longitude wraps to the east side.
+            var west = CalculationService.PointAtBearingFrom(new Location(0, -179.5), Bearing.West, new Distance(111.195f, DistanceUnit.Kilometres));
+            Assert.Equal(179.5, west.Longitude, 3);
+            Assert.Equal(179, CalculationService.PointAtBearingFrom(new System.Drawing.Point(0, -179), Bearing.West, 222).Y);
 
             // 30 minutes at 10 m/s is 18 km.
             var moved = CalculationService.LocationFromCurrent(30, new Speed(36, SpeedUnit.Kph), new Location(10, 10, 5f), Bearing.North);
