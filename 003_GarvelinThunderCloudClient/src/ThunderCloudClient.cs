@@ -258,11 +258,14 @@ namespace Garvelin.ThunderCloud.Client
                 try
                 {
                     var subscriptions = GetUserSubscriptions(username, password);
-                    // The group settings are written even when Error is set. In that case they
-                    // take whatever the error object holds.
-                    SettingsManager.ThunderCloudSupergroupId = subscriptions.SupergroupId;
-                    SettingsManager.ThunderCloudSuperuser = subscriptions.Superuser;
-                    SettingsManager.ThunderCloudGroupName = subscriptions.GroupName;
+                    // The group settings are written only when the fetch worked, so a failure
+                    // keeps the ones already stored.
+                    if (string.IsNullOrEmpty(subscriptions.Error))
+                    {
+                        SettingsManager.ThunderCloudSupergroupId = subscriptions.SupergroupId;
+                        SettingsManager.ThunderCloudSuperuser = subscriptions.Superuser;
+                        SettingsManager.ThunderCloudGroupName = subscriptions.GroupName;
+                    }
 
                     // Remove filesets not visible on Aware.
                     if (visibleOnAwareOnly && string.IsNullOrEmpty(subscriptions.Error))

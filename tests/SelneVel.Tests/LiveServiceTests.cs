@@ -99,6 +99,18 @@ namespace SelneVel.Tests
             Assert.True(refused.Wait(10000));
         }
 
+        [Fact]
+        public void ADisconnectDuringAConnect_LetsTheNextConnectRun()
+        {
+            Plugin.Connectivity.CrossConnectivity.Current.SetConnected(false);
+            var bob = Location(2, new Receiver());
+            Plugin.Connectivity.CrossConnectivity.Current.SetConnected(true);
+            bob.Connect();
+            bob.Disconnect();
+            bob.Connect();
+            WaitUntil(bob.ConnectionActive);
+        }
+
         /// <summary>A bare connection to the location service, for packets the app's clients never send.</summary>
         SocketClient ConnectRaw(int id)
         {

@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using Garvelin.Common;
+using Garvelin.SettingsManager;
 using Garvelin.ThunderCloud.Client;
 using Garvelin.ThunderCloud.Client.SubscriptionInfo;
 using Xunit;
@@ -32,6 +33,8 @@ namespace SelneVel.Tests
 
             var wrong = Wait<UserSubscriptions>(cb => ThunderCloudClient.GetUserSubscriptions("alice", "nope", false, cb));
             Assert.Equal("Invalid username or password", wrong.Error);
+            // A failed fetch keeps the group settings the last good one stored.
+            Assert.Equal((100, true, "Blue Team"), (SettingsManager.ThunderCloudSupergroupId, SettingsManager.ThunderCloudSuperuser, SettingsManager.ThunderCloudGroupName));
 
             var old = Wait<ThunderCloudResponse>(cb => ThunderCloudClient.LogStartup("bob", "bob1", "SelneVel", "0.9", cb));
             Assert.Null(old.Error);

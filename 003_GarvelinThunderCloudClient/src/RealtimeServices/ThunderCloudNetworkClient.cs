@@ -206,6 +206,7 @@ namespace Garvelin.ThunderCloud.Client.RealtimeServices
             _pingTimer.Stop();
             _connectionCheckTimer.Dispose();
             _pingTimer.Dispose();
+            CrossConnectivity.Current.ConnectivityChanged -= Current_ConnectivityChanged;
 
             Disconnect();
         }
@@ -251,7 +252,7 @@ namespace Garvelin.ThunderCloud.Client.RealtimeServices
             LogVerboseConsole("{3} IP: {0} Port {1} SSL {2}", _ipAddress, _port, _isSsl, GetType().Name);
 
             // A connect that has not yet reached HandleConnected blocks a second attempt; the flag
-            // is cleared only there or in the catch below.
+            // is cleared there, in the catch below or by Disconnect.
             if (_connectionPending)
             {
                 Logging.Instance.LogInformation("###### {0} Connection already pending ", GetType().Name);
@@ -394,8 +395,14 @@ namespace Garvelin.ThunderCloud.Client.RealtimeServices
                 if (_cachePackets)
                 {
                     // With caching on, packets saved on disk replace the in-memory set so that
-                    // unacknowledged sends survive a restart.
-                    _packetsAwaitingAcknowledgment = PacketSerialiser.DeserialisePackets(Name);
+                    // unacknowledged sends survive a restart. The set is refilled under its lock, so
+                    // every thread goes on locking the same object.
+                    var cached = PacketSerialiser.DeserialisePackets(Name);
+                    lock (_packetsAwaitingAcknowledgment)
+                    {
+                        _packetsAwaitingAcknowledgment.Clear();
+                        foreach (var item in cached) _packetsAwaitingAcknowledgment.Add(item);
+                    }
                 }
 
                 _pingTimer.Start();
@@ -406,7 +413,7 @@ namespace Garvelin.ThunderCloud.Client.RealtimeServices
             }
             else
             {
-                Logging.Instance.LogInformation(string.Format("{0} Connection error: {1}", e.Error, GetType().Name));
+                Logging.Instance.LogInformation(string.Format("{0} Connection error: {1}", GetType().Name, e.Error));
             }
 
             _connected = e.Connected;
@@ -530,7 +537,7 @@ namespace Garvelin.ThunderCloud.Client.RealtimeServices
 
         /// <summary>
         /// Handlers are detached before the socket is closed so its own disconnect event does not
-        /// call back into this method.
+        /// call back into this method; a connect still pending is dropped with them.
         /// </summary>
         public void Disconnect()
         {
@@ -562,6 +569,7 @@ namespace Garvelin.ThunderCloud.Client.RealtimeServices
                 _socket = null;
                 _socketClient = null;
                 _connected = false;
+                _connectionPending = false;
             }
         }
 

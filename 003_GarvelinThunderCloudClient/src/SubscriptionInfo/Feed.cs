@@ -95,7 +95,7 @@ namespace Garvelin.ThunderCloud.Client.SubscriptionInfo
 					// A bad value is logged and Updated keeps its previous value, default
 					// MinValue. A null value throws ArgumentNullException, which this catch does
 					// not handle.
-					Updated = DateTime.ParseExact (value, DATE_FORMAT, CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AssumeUniversal);
+					Updated = DateTime.ParseExact (value, DATE_FORMAT, CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AssumeUniversal | System.Globalization.DateTimeStyles.AdjustToUniversal);
 				} catch (FormatException e) {
 					Logging.Instance.LogError("Feed.UpdatedString Invalid date format: " + value, e);
 				}
@@ -300,15 +300,13 @@ namespace Garvelin.ThunderCloud.Client.SubscriptionInfo
 		[XmlAttribute("Timestamp")]
 		public string TimestampString {
 			get {
-				// Written in the current culture's default format and read back with
-				// culture-sensitive Parse, so saving and loading in different cultures can misread
-				// the date.
-				return Timestamp.ToString();				
+				// Written and read in the invariant culture, so any device reads the same date.
+				return Timestamp.ToString(CultureInfo.InvariantCulture);
 			}
 			set {
 				try {
 					// On a parse failure Timestamp keeps its previous value.
-					Timestamp = DateTime.Parse (value);
+					Timestamp = DateTime.Parse (value, CultureInfo.InvariantCulture);
 				} catch (FormatException e) {
 					Logging.Instance.LogError("ManifestFile.TimestampString Invalid date format: " + value, e);
 				}

@@ -228,9 +228,8 @@ namespace Garvelin.ThunderCloud.Client.Whiteboard
             // example, a System message from "pilot1" saying "hi" becomes "<int>,pilot1|~|hi". A
             // username containing a comma or "|~|" would make the parts ambiguous.
             string message = $"{(int)messageType},{username}|~|{text}";
-            // Sends through the static Instance, not this object, and uses UTC ticks as the packet
-            // id.
-            Instance.SendTextMessage(DateTime.UtcNow.Ticks, message);
+            // Uses UTC ticks as the packet id.
+            SendTextMessage(DateTime.UtcNow.Ticks, message);
         }
 
         public void SendAnnotation(long packetId, byte brush, uint colourRgba, uint fillColourRgba, float zoomScale, float[] latLonPoints, float topLatitude, float bottomLatitude, 
