@@ -26,6 +26,10 @@ namespace SelneVel
 
             AddTnCHandler();
 
+            usernameEntry.Completed += (sender, e) => passwordEntry.Focus();
+            passwordEntry.Completed += (sender, e) => callsignEntry.Focus();
+            callsignEntry.Completed += (sender, e) => serverPicker.Focus();
+
             if (Device.RuntimePlatform == Device.Android)
             {
                 SetAndroidEntryTextColor();
@@ -45,10 +49,6 @@ namespace SelneVel
             // The view model is rebuilt on every appearance, so returning to this page starts with
             // fresh login state.
             BindingContext = _loginViewModel = new LoginViewModel(Navigation);
-
-            usernameEntry.Completed += (sender, e) => passwordEntry.Focus();
-            passwordEntry.Completed += (sender, e) => callsignEntry.Focus();
-            callsignEntry.Completed += (sender, e) => serverPicker.Focus();
 
             // Runs after the page is shown so the fingerprint dialog appears over a visible page.
             Device.BeginInvokeOnMainThread(async () =>
@@ -97,6 +97,8 @@ namespace SelneVel
         protected override void OnDisappearing()
         {
             base.OnDisappearing();
+            // The next appearance builds a view model of its own, which follows connectivity anew.
+            _loginViewModel.StopFollowingConnectivity();
         }
 
         /// <summary>

@@ -58,10 +58,11 @@ namespace SelneVel
                     });
                     return false;
                 }
+                // A permission granted in the request just above counts at once.
+                if (results.ContainsKey(permission))
+                    permissionStatus = results[permission];
             }
 
-			// Uses the status read at the start, so a permission granted in the request just above
-			// still returns false until the next call.
 			return permissionStatus == PermissionStatus.Granted;
 		}
     }

@@ -169,7 +169,7 @@ namespace SelneVel.Droid
             // Stops the keep-alive before the connection is aborted and the process exits, so the
             // locks are released.
             KeepAliveService.StopKeepAlive(this);
-            _app.SelneVelPage.AbortConnection();
+            _app?.SelneVelPage.AbortConnection();
 
             Logging.Instance.LogInformation("Manual exit OK"); // Workaround
             // Ends the whole process whenever the activity is destroyed, including any background

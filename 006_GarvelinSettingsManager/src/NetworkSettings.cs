@@ -147,11 +147,11 @@ namespace Garvelin.SettingsManager
 
 		/// <summary>
 		/// The public parameterless constructor is the one XmlSerializer uses when loading, so a
-		/// loaded instance also reports true here.
+		/// loaded instance reports false here.
 		/// </summary>
 		public NetworkSettings ()
 		{
-			IsInitialCreation = true;
+			IsInitialCreation = false;
 		}
 
 		NetworkSettings (bool isInitialCreation)

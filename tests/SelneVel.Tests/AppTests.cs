@@ -197,6 +197,17 @@ namespace SelneVel.Tests
             Assert.False(bob.TryTake(out _, 500));
         }
 
+        [Fact]
+        public async System.Threading.Tasks.Task LocationPermission_GrantedInTheDialog_CountsAtOnce()
+        {
+            Start();
+            CrossPermissions.Current.SetStatus(Permission.Location, PermissionStatus.Unknown);
+            var check = Ui(() => Utils.CheckPermissions(Permission.Location, true));
+            Assert.True(SpinWait.SpinUntil(() => CrossPermissions.Current.PendingRequest != null, 15000));
+            CrossPermissions.Current.AnswerRequest(true);
+            Assert.True(await check.WaitAsync(TimeSpan.FromSeconds(15)));
+        }
+
         class Receiver : IPeerLocationUpdateReceiver
         {
             readonly BlockingCollection<LocationUpdateData> _updates;

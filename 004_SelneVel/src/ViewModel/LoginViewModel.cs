@@ -35,10 +35,7 @@ namespace SelneVel.ViewModel
 
 			IsInternetAvailable = CrossConnectivity.Current.IsConnected;
 
-			CrossConnectivity.Current.ConnectivityChanged += (sender, e) =>
-			{
-				IsInternetAvailable = e.IsConnected;
-			};
+			CrossConnectivity.Current.ConnectivityChanged += Current_ConnectivityChanged;
 
 			if (string.IsNullOrEmpty(_servername))
 				_servername = Garvelin.SettingsManager.NetworkSettings.Current.ConfigName;
@@ -50,6 +47,20 @@ namespace SelneVel.ViewModel
 					break;
 				}
 			}
+		}
+
+		private void Current_ConnectivityChanged(object sender, ConnectivityChangedEventArgs e)
+		{
+			IsInternetAvailable = e.IsConnected;
+		}
+
+		/// <summary>
+		/// Drops the handler on the global connectivity event, so a page that has gone no longer
+		/// keeps this view model alive.
+		/// </summary>
+		public void StopFollowingConnectivity()
+		{
+			CrossConnectivity.Current.ConnectivityChanged -= Current_ConnectivityChanged;
 		}
 
 		private void LoadUserFromSettings()
