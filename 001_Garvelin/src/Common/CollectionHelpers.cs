@@ -82,12 +82,12 @@ namespace Garvelin.Common
             // Evicts from the end of _keys, which holds the oldest entry, disposing values that
             // are IDisposable before they are dropped, until room more items fit.
             while (_nextFreeLocation > MaxItems - room) {
-                int indextoRemove = _nextFreeLocation - 1;
-                if (_cachedItems[_keys[indextoRemove]] is IDisposable toDispose) {
+                int indexToRemove = _nextFreeLocation - 1;
+                if (_cachedItems[_keys[indexToRemove]] is IDisposable toDispose) {
                     toDispose.Dispose();
                 }
-                _cachedItems.Remove(_keys[indextoRemove]);
-                _nextFreeLocation = indextoRemove;
+                _cachedItems.Remove(_keys[indexToRemove]);
+                _nextFreeLocation = indexToRemove;
             }
         }
 

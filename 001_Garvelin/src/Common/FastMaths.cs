@@ -103,20 +103,20 @@ namespace Garvelin.Common
 
         public static float ParseSingle(string str, int start, int length) {
             // Only a '.' within the span counts; one further on is ignored.
-            int dictionaryLocation = str.IndexOf('.', start);
-            if (dictionaryLocation == -1 || dictionaryLocation > start + length)
-                dictionaryLocation = start + length;
+            int decimalPointLocation = str.IndexOf('.', start);
+            if (decimalPointLocation == -1 || decimalPointLocation > start + length)
+                decimalPointLocation = start + length;
 
 
-            int value = ParseInt(str, start, dictionaryLocation-start);
+            int value = ParseInt(str, start, decimalPointLocation-start);
             // Without a dot the whole span is an integer.
-            if (dictionaryLocation == start + length) return value;
+            if (decimalPointLocation == start + length) return value;
 
 
             // Digits after the dot: for "12.345" at start 0 and length 6 that is 3, giving 12 +
             // 345/1000.
-            int decimalLength = length - (dictionaryLocation-start) - 1;
-            int decimalPlaces = ParseInt(str, dictionaryLocation + 1, decimalLength);
+            int decimalLength = length - (decimalPointLocation-start) - 1;
+            int decimalPlaces = ParseInt(str, decimalPointLocation + 1, decimalLength);
 
             float factor = (float)Math.Pow(10, decimalLength);
             float floatValue = decimalPlaces / factor;
@@ -125,17 +125,17 @@ namespace Garvelin.Common
         }
 
         public static double ParseDouble(string str, int start, int length) {
-            int dictionaryLocation = str.IndexOf('.', start);
-            if (dictionaryLocation == -1 || dictionaryLocation > start + length)
-                dictionaryLocation = start + length;
+            int decimalPointLocation = str.IndexOf('.', start);
+            if (decimalPointLocation == -1 || decimalPointLocation > start + length)
+                decimalPointLocation = start + length;
 
 
-            int value = ParseInt(str, start, dictionaryLocation-start);
-            if (dictionaryLocation == start + length) return value;
+            int value = ParseInt(str, start, decimalPointLocation-start);
+            if (decimalPointLocation == start + length) return value;
 
 
-            int decimalLength = length - (dictionaryLocation-start) - 1;
-            int decimalPlaces = ParseInt(str, dictionaryLocation + 1, decimalLength);
+            int decimalLength = length - (decimalPointLocation-start) - 1;
+            int decimalPlaces = ParseInt(str, decimalPointLocation + 1, decimalLength);
 
             double factor = Math.Pow(10, decimalLength);
             double floatValue = decimalPlaces / factor;

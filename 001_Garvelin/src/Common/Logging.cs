@@ -16,10 +16,7 @@ namespace Garvelin.Common
         {
             _logFilePath = "";
 
-            var name = "";
-            name = Device.RuntimePlatform;
-
-            if (name == Device.Android)
+            if (Device.RuntimePlatform == Device.Android)
             {
                 _logFilePath = Path.Combine("/storage/emulated/0/", "SelneVelLog.txt");
                                     
@@ -79,12 +76,12 @@ namespace Garvelin.Common
 
                 try
                 {
-                    var _tempLine = $"{DateTime.Now}\t{level.ToString(),-12} {text}\n";
-                    File.AppendAllText(_logFilePath, _tempLine);
+                    var line = $"{DateTime.Now}\t{level.ToString(),-12} {text}\n";
+                    File.AppendAllText(_logFilePath, line);
                     if (ex != null)
                     {
-                        _tempLine = $"{DateTime.Now}\t{ex.Message}\t{ex.StackTrace}\n";
-                        File.AppendAllText(_logFilePath, _tempLine);
+                        line = $"{DateTime.Now}\t{ex.Message}\t{ex.StackTrace}\n";
+                        File.AppendAllText(_logFilePath, line);
                     }
                         
                 }
@@ -117,7 +114,7 @@ namespace Garvelin.Common
 
         public void LogError(string message, Exception ex, object o)
         {
-            LogError(message, ex, o, ex != null ? LogLevel.Error : LogLevel.Error);
+            LogError(message, ex, o, LogLevel.Error);
         }
 
         public void LogInformation(string format, params object[] args)

@@ -104,7 +104,7 @@ namespace Garvelin.Shapes
 
 		public Triangle(PointF a, PointF b, PointF c)
 		{
-			bool isClockWise = CrossProduct(a, b, c);
+			bool isClockWise = IsClockwise(a, b, c);
 
 			_points[0] = new PointF(a.X, a.Y);
 			_points[1] = new PointF(isClockWise ? b.X : c.X, isClockWise ? b.Y : c.Y);
@@ -139,7 +139,7 @@ namespace Garvelin.Shapes
 			return (u > 0) && (v > 0) && (u + v < 1);
 		}
 
-		private static bool CrossProduct(PointF a, PointF b, PointF c)
+		private static bool IsClockwise(PointF a, PointF b, PointF c)
 		{
 			// returns true if the path from a through b to c is in a clockwise direction
 

@@ -97,16 +97,16 @@ namespace Garvelin.Geometry.Deconfliction
 		private readonly float _objectWidth;
 		private readonly float _objectHeight;
 
-		internal DeconflictionGroup (float width, float heigth, T initialItem) : this(width, heigth)
+		internal DeconflictionGroup (float width, float height, T initialItem) : this(width, height)
 		{
 			AddItem (initialItem);
 		}
 
-		internal DeconflictionGroup (float width, float heigth)
+		internal DeconflictionGroup (float width, float height)
 		{
 			_items = new List<T> (1);
 			_objectWidth = width;
-			_objectHeight = heigth;
+			_objectHeight = height;
 		}
 
 		public IList<T> Items

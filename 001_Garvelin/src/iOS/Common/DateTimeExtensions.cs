@@ -8,9 +8,7 @@ namespace Garvelin.iOS.Common
 		{
 			// Uses Math.Round's default midpoint-to-even rule, so 2.5 s becomes 2 s and 3.5 s
 			// becomes 4 s.
-			TimeSpan tsResult = TimeSpan.FromSeconds(Math.Round(tsOriginal.TotalSeconds));
-
-			return tsResult;
+			return TimeSpan.FromSeconds(Math.Round(tsOriginal.TotalSeconds));
 		}
 
 		public static string ToFormattedString(this TimeSpan span, bool showHours, bool showSign = false)
@@ -29,12 +27,9 @@ namespace Garvelin.iOS.Common
 
 		public static DateTime RoundSeconds (this DateTime dtOriginal)
 		{
-			DateTime dtResult;
-
 			// Adding half a second and then truncating rounds to the nearest second, with a half
 			// second rounding up.
-			dtResult = dtOriginal.AddMilliseconds(500);
-			DateTime.SpecifyKind(dtResult, dtOriginal.Kind);
+			DateTime dtResult = dtOriginal.AddMilliseconds(500);
 			// Rebuilding the value from its parts drops the milliseconds and carries over the
 			// original Kind.
 			dtResult = new DateTime(dtResult.Year, dtResult.Month, dtResult.Day, dtResult.Hour, dtResult.Minute, dtResult.Second, dtOriginal.Kind);

@@ -26,13 +26,9 @@ namespace Garvelin.iOS.Common
 
 		public static float GetAngleFromPointToPoint (float xa, float ya, float xb, float yb)
 		{
-			float x;
-
-			x = xa - xb;
-
 			// Adding a quarter turn measures the angle from the Y axis; the result ranges from
 			// -pi/2 to 3pi/2.
-			return (float)Math.Atan2((double)(ya - yb), x) + (float)(Math.PI / 2);
+			return (float)Math.Atan2(ya - yb, xa - xb) + (float)(Math.PI / 2);
 		}
 
 		public float AToBAngle
