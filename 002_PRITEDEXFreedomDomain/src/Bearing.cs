@@ -301,20 +301,20 @@ namespace PRITEDEX.Freedom.Domain
             // This flag is passed as the normalise argument, so Degrees output is wrapped before
             // padding to three digits (-10 gives "350", 5 gives "005"). Other units print raw with
             // two decimals.
-            bool leadingZero;
+            bool normalise;
             switch (b)
             {
                 case BearingUnit.Degrees:
-                    leadingZero = true;
+                    normalise = true;
                     format = "000";
                     break;
                 default:
-                    leadingZero = false;
+                    normalise = false;
                     format = "N2";
                     break;
             }
 
-            return GetValue(b, leadingZero).ToString(format, provider);
+            return GetValue(b, normalise).ToString(format, provider);
         }
 
         /// <summary>

@@ -24,8 +24,7 @@ namespace PRITEDEX.Freedom.Domain
         {
             // Minutes times 60 gives seconds. For example, 30 min at 10 m/s gives 18000 m.
             var metresTravelled = (float) (minutes*60*speed.MetresPerSecond);
-            var tt = new Distance(metresTravelled, DistanceUnit.Metres);
-            return PointAtBearingFrom(startLocation, tracking, tt);
+            return PointAtBearingFrom(startLocation, tracking, new Distance(metresTravelled, DistanceUnit.Metres));
         }
 
         public static double GetAngleFromPointToPointDegrees(double fromX, double fromY, double toX, double toY)
@@ -226,22 +225,22 @@ namespace PRITEDEX.Freedom.Domain
         {
             // Distance must be same unit as pointA
 
-            var radius = bearing.Radians;
+            var radians = bearing.Radians;
 
             // Sine feeds X and cosine feeds Y, so bearing 0 moves along +Y and 90° along +X,
             // matching GetAngleFromPointToPoint. For example, 90° at 10 from (0,0) gives (10, 0).
-            var betweenX = distance * Math.Sin(radius);
-            var betweenY = distance * Math.Cos(radius);
+            var betweenX = distance * Math.Sin(radians);
+            var betweenY = distance * Math.Cos(radians);
 
             return new PrecisionPoint(start.X + betweenX, start.Y + betweenY);
         }
 
         public static PointF PointInDirectionAtDistance(PointF start, Bearing bearing, float distance)
         {
-            var radius = bearing.Radians;
+            var radians = bearing.Radians;
 
-            var betweenX = distance * (float)Math.Sin(radius);
-            var betweenY = distance * (float)Math.Cos(radius);
+            var betweenX = distance * (float)Math.Sin(radians);
+            var betweenY = distance * (float)Math.Cos(radians);
 
             return new PointF(start.X + betweenX, start.Y + betweenY);
         }
@@ -323,7 +322,6 @@ namespace PRITEDEX.Freedom.Domain
             var resultY = (x - xCentre) * Math.Sin(angleInRadian) + (y - yCentre) * Math.Cos(angleInRadian) + yCentre;
             x = (float)resultX;
             y = (float)resultY;
-            return;
         }
 
         public static PointF GetClosestPointFromRect(PointF p, RectangleF rect)

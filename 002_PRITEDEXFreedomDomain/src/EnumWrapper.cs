@@ -75,7 +75,7 @@ namespace PRITEDEX.Freedom.Domain
             {
                 var itemWrapper = EnumFieldWrapper.GenerateFieldWrapper(type, item);
                 if (itemWrapper != null)
-                    if (!@wrapper.Contains(itemWrapper))
+                    if (!wrapper.Contains(itemWrapper))
                         wrapper.Add(itemWrapper);
             }
             return wrapper;

@@ -16,4 +16,11 @@ namespace PRITEDEX.Freedom.Domain
 
         EnumWrapper GetUnitOptions();
     }
+
+    public interface IUnit<T> : IUnit
+    {
+        IUnit<T> GetValue(float value, T unitsEnumValue);
+
+        float GetValue(T unitsEnumValue);
+    }
 }

@@ -34,7 +34,7 @@ namespace PRITEDEX.Freedom.Domain
         {
             // The capacity is only a guess at how many points survive thinning; the list grows
             // past it when needed.
-            IList<Location> ireelocations = new List<Location>(locations.Count / 2);
+            IList<Location> interpolatedLocations = new List<Location>(locations.Count / 2);
 
             Location lastInserted = null;
             Location prev = null;
@@ -48,7 +48,7 @@ namespace PRITEDEX.Freedom.Domain
                 {
                     // Always add the beginning.
                     lastInserted = location;
-                    ireelocations.Add(location);
+                    interpolatedLocations.Add(location);
                 }
                 else
                 {
@@ -70,7 +70,7 @@ namespace PRITEDEX.Freedom.Domain
                             // Add and update reference points.
                             lastInserted = location;
                             bearing = curBearing;
-                            ireelocations.Add(location);
+                            interpolatedLocations.Add(location);
                         }
                     }
                 }
@@ -81,12 +81,12 @@ namespace PRITEDEX.Freedom.Domain
             }
 
             // Always add the end.
-            if (prev != null && ireelocations.Count > 0 && ireelocations[ireelocations.Count - 1] != prev)
-                ireelocations.Add(prev);
+            if (prev != null && interpolatedLocations.Count > 0 && interpolatedLocations[interpolatedLocations.Count - 1] != prev)
+                interpolatedLocations.Add(prev);
 
             // An empty input gives an empty list. A single location is returned once, because the
             // end check sees it is already the last entry.
-            return ireelocations;
+            return interpolatedLocations;
         }
 
         /// <summary>
@@ -520,8 +520,8 @@ namespace PRITEDEX.Freedom.Domain
         public static double ToDecimalDegress(int degrees, int minutes, double seconds, CompassPoint direction)
         {
             double dec = degrees;
-            dec += (double)minutes / 60.0;
-            dec += (double)seconds / 3600.0;
+            dec += minutes / 60.0;
+            dec += seconds / 3600.0;
             // Degrees should be given as non-negative; the sign comes only from the direction.
             if (direction == CompassPoint.West || direction == CompassPoint.South)
             {
@@ -547,10 +547,10 @@ namespace PRITEDEX.Freedom.Domain
             // Takes the absolute value before flooring, so the parts are non-negative and the sign
             // is carried by direction.
             degrees = (short)Math.Floor(Math.Abs(decimalDegrees));
-            dec -= (double)degrees;
+            dec -= degrees;
             dec *= 60.0;
             minutes = (short)Math.Floor(dec);
-            dec -= (double)minutes;
+            dec -= minutes;
             // Seconds are rounded to 8 places to trim floating-point residue, for example
             // 59.99999999997 becomes 60.0.
             seconds = Math.Round(dec * 60.0, 8);

@@ -102,8 +102,8 @@ namespace PRITEDEX.Freedom.Domain
         private static double DMSToDegrees(double degrees, double minutes, double seconds, string direction)
         {
             double dec = degrees;
-            dec += (double)minutes / 60.0;
-            dec += (double)seconds / 3600;
+            dec += minutes / 60.0;
+            dec += seconds / 3600;
             // The sign is applied to the whole sum, so degrees are expected to be non-negative.
             if ((direction.StartsWith("W") || direction.StartsWith("w")) || (direction.StartsWith("S") || direction.StartsWith("s")))
             {
