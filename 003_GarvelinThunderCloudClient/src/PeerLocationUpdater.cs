@@ -86,10 +86,6 @@ namespace Garvelin.ThunderCloud.Client
                             Logging.Instance.LogError("!!! LocationPacket.heading is NaN for user " + lPkt.UserId);
                         }
 
-						var thisTime = DateTime.UtcNow;
-						var pktTime = new DateTime(lPkt.PacketId);
-						var ts = thisTime - pktTime;
-
 						var locationData = new PeerUpdateData(lPkt.UserId, lPkt.Latitude, lPkt.Longitude, (short)lPkt.Altitude, lPkt.Heading, lPkt.SpeedMetresPerSecond, lPkt.Colour);
 
 						_peerLocationUpdateReceiver.PeerLocationUpdated(locationData);
@@ -111,7 +107,7 @@ namespace Garvelin.ThunderCloud.Client
 
 						// does dictionary contain update for this tracking device
 
-						var ignore = false;
+						var accept = false;
 
 						if(loc.FixType == 1)
 						{
@@ -124,7 +120,7 @@ namespace Garvelin.ThunderCloud.Client
 								_g4sLastUpdateDic.Add(name, pktTime); 
 							}
 
-							ignore = true;
+							accept = true;
 						}
 						else
 						{
@@ -135,17 +131,17 @@ namespace Garvelin.ThunderCloud.Client
 								{
 									Console.WriteLine("GPS fix is too old - {0}s", (DateTime.UtcNow - lastOne).TotalSeconds);
 
-									ignore = true;
+									accept = true;
 								}
 							}
 							else
 							{
-								ignore = true;
+								accept = true;
 							}
 
 						}
 
-						if (ignore)
+						if (accept)
 						{
 							var locationData = new G4sUpdateData(loc.Id, loc.Name.Trim(), loc.Latitude, loc.Longitude, loc.Heading, loc.Speed, loc.FixType, loc.Cep);
 
@@ -191,10 +187,6 @@ namespace Garvelin.ThunderCloud.Client
 				case PacketType.LOCATION2:
 					{
 						var lPkt = LocationPacket2.FromBytes(data);
-
-						var thisTime = DateTime.UtcNow;
-						var pktTime = new DateTime(lPkt.PacketId);
-						var ts = thisTime - pktTime;
 
 						var locationData = new PeerUpdateData(lPkt.UserId, lPkt.Latitude, lPkt.Longitude, (short)lPkt.Altitude, lPkt.Heading, lPkt.SpeedMetresPerSecond, lPkt.Colour);
 

@@ -532,8 +532,7 @@ namespace Garvelin.ThunderCloud.Client
                     }
                     else
                     {
-                        var datax = ObbetixWebClient.ObbetixDownloadData(url, postParams);
-                        data = Encoding.UTF8.GetString(datax);
+                        data = Encoding.UTF8.GetString(ObbetixWebClient.ObbetixDownloadData(url, postParams));
                     }
                     // Full-body logging is for diagnosis only. Replies can hold user data.
                     if (dumpResponse)
@@ -1289,18 +1288,18 @@ namespace Garvelin.ThunderCloud.Client
         {
             PlatformDispatch.DispatchAsync(PlatformDispatchPriority.Normal, () =>
             {
-                string grouptType = "";
+                string groupType = "";
                 // A negative groupTypeId, such as the default -1, is sent as an empty grouptype.
                 if (groupTypeId >= 0)
                 {
-                    grouptType = groupTypeId.ToString();
+                    groupType = groupTypeId.ToString();
                 }
                 var url = s_serviceUrl + "GetGroup.ashx";
 
                 var data = GenerateKey(
                     new KeyValuePair<string, string>("username", username),
                     new KeyValuePair<string, string>("password", password),
-                    new KeyValuePair<string, string>("grouptype", grouptType), 
+                    new KeyValuePair<string, string>("grouptype", groupType), 
                     new KeyValuePair<string, string>("compress", "true"));
 
                 var response = GetResponseForUrl(url, data, compressed: true);
@@ -1336,8 +1335,7 @@ namespace Garvelin.ThunderCloud.Client
                         new KeyValuePair<string, string>("compress", "true"));
 
                     var buffer = ObbetixWebClient.ObbetixDownloadData(url, data);
-                    GroupMembership response = null;
-                    response = XmlSerialisationSupport.DeserialiseFromString<GroupMembership>(UnzipContent(buffer), compress: false);
+                    var response = XmlSerialisationSupport.DeserialiseFromString<GroupMembership>(UnzipContent(buffer), compress: false);
                     resultCallback(response);
                 }
                 catch (Exception e)
@@ -2107,9 +2105,9 @@ namespace Garvelin.ThunderCloud.Client
                 using (HttpClient httpClient = ObbetixHttpClient.Create())
                 {
                     ByteArrayContent content = new ByteArrayContent(bytes);
-                    var reponse = await httpClient.PostAsync(url, content);
-                    result = await reponse.Content.ReadAsByteArrayAsync();
-                    Console.WriteLine(reponse);
+                    var response = await httpClient.PostAsync(url, content);
+                    result = await response.Content.ReadAsByteArrayAsync();
+                    Console.WriteLine(response);
                 }
                 return result;
             }

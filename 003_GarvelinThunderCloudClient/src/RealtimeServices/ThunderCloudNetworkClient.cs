@@ -136,7 +136,7 @@ namespace Garvelin.ThunderCloud.Client.RealtimeServices
                 {
                     if (_connectionPending)
                     {
-                        Logging.Instance.LogError(string.Format("Connection timer elapsed - connection currently pending"));
+                        Logging.Instance.LogError("Connection timer elapsed - connection currently pending");
                     }
 
                     // Reconnects only when no connect is in flight, the client is enabled, the
@@ -272,7 +272,6 @@ namespace Garvelin.ThunderCloud.Client.RealtimeServices
                     {
                         tcpClient = new TcpClient(AddressFamily.InterNetwork);
                         tcpClient.ReceiveTimeout = tcpClient.SendTimeout = 60000;
-                        tcpClient.SendTimeout = tcpClient.SendTimeout = 60000;
                         _socketClient = new SocketClient(tcpClient, 8192);
                     }
                     else

@@ -121,7 +121,7 @@ namespace Garvelin.ThunderCloud.Client.Whiteboard
                 }
                 case PacketType.Delete:
                 {
-                    var deletePacket = (DeletePacket) DeletePacket.FromBytes(data);
+                    var deletePacket = DeletePacket.FromBytes(data);
                     DeleteReceived?.Invoke(this, new EventArgs<DeletePacket>(deletePacket));
                     break;
                 }
