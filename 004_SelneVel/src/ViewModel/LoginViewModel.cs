@@ -26,10 +26,10 @@ namespace SelneVel.ViewModel
 
 		private static ISettings AppSettings = CrossSettings.Current;
 
-		public LoginViewModel(INavigation MainPageNav)
+		public LoginViewModel(INavigation mainPageNav)
 		{
-			_navigation = MainPageNav;
-			Commands.Add("Login", new Command(CmdLogin, CanExcute));
+			_navigation = mainPageNav;
+			Commands.Add("Login", new Command(CmdLogin, CanExecute));
 			LoadUserFromSettings();
 			Logging.Instance.LogInformation("Load Login ViewModel");
 
@@ -66,13 +66,13 @@ namespace SelneVel.ViewModel
 		private void LoadUserFromSettings()
 		{
 			//Load last user
-			string id = AppSettings.GetValueOrDefault("ThunderCloudUsername", string.Empty);
+			string userName = AppSettings.GetValueOrDefault("ThunderCloudUsername", string.Empty);
 			string password = AppSettings.GetValueOrDefault("ThunderCloudPassword", string.Empty);
 			string serverName = AppSettings.GetValueOrDefault("ServerName", string.Empty);
 			string callSign = AppSettings.GetValueOrDefault("CallSign", string.Empty);
 			if (string.IsNullOrEmpty(callSign))
 				callSign = ApplicationSettings.ThunderCloudUserAlias;
-			_userName = id;
+			_userName = userName;
 			_password = password;
 			_servername = serverName;
 			_callSign = callSign;
@@ -254,7 +254,7 @@ namespace SelneVel.ViewModel
 			});
 		}
 
-		private bool CanExcute(object obj)
+		private bool CanExecute(object obj)
 		{
 			return (!IsBusy && !string.IsNullOrEmpty(UserName) && !string.IsNullOrEmpty(Password) && IsInternetAvailable);
 		}
