@@ -110,7 +110,7 @@ namespace Garvelin.SettingsManager
 		{
 			get
 			{
-				return _configuations.Count;
+				return _configurations.Count;
 			}
 		}
 
@@ -128,7 +128,7 @@ namespace Garvelin.SettingsManager
 		{
 			get
 			{
-				return _configuations;
+				return _configurations;
 			}
 		}
 
@@ -192,11 +192,11 @@ namespace Garvelin.SettingsManager
 			return _internalVersion;
 		}
 
-		List<ServerConfig> _configuations = new List<ServerConfig>();
+		List<ServerConfig> _configurations = new List<ServerConfig>();
 
 		public void AddConfiguration(ServerConfig config)
 		{
-			_configuations.Add(config);
+			_configurations.Add(config);
 		}
 
 		/// <summary>
@@ -205,7 +205,7 @@ namespace Garvelin.SettingsManager
 		/// </summary>
 		public void CreateDefaultSettings()
 		{
-			_configuations.Clear();
+			_configurations.Clear();
 
 			Version = _internalVersion;
 
@@ -223,7 +223,7 @@ namespace Garvelin.SettingsManager
 				Enabled = true,
 
 			};
-			_configuations.Add (setting);
+			_configurations.Add (setting);
 
 			setting = new ServerConfig (){
 				ConfigName = "Garvelin Server 3 (SSL)",
@@ -239,7 +239,7 @@ namespace Garvelin.SettingsManager
 				Enabled = true
 
 			};
-			_configuations.Add (setting);
+			_configurations.Add (setting);
 
 			setting = new ServerConfig (){
 				ConfigName = "UK ES Server (SSL)",
@@ -255,7 +255,7 @@ namespace Garvelin.SettingsManager
 				Ssl = true
 
 			};
-			_configuations.Add (setting);
+			_configurations.Add (setting);
 
 			// Kept outside the list, so SetConfiguration reaches it only through the literal name
 			// "Custom".
@@ -289,7 +289,7 @@ namespace Garvelin.SettingsManager
 			{
 				// Names are matched exactly and case-sensitively; with duplicate names the first
 				// enabled one wins.
-				_currentConfig = _configuations.Where(sc => sc.ConfigName == name && sc.Enabled).FirstOrDefault();
+				_currentConfig = _configurations.Where(sc => sc.ConfigName == name && sc.Enabled).FirstOrDefault();
 
 				if(_currentConfig != null)
 				{
@@ -297,7 +297,7 @@ namespace Garvelin.SettingsManager
 				}
 				else
 				{
-					_currentConfig = _configuations.Where(sc => sc.Enabled).FirstOrDefault();
+					_currentConfig = _configurations.Where(sc => sc.Enabled).FirstOrDefault();
 					ConfigName = _currentConfig.ConfigName;
 				}
 			}
@@ -319,8 +319,7 @@ namespace Garvelin.SettingsManager
 					//if theres an issue just nab the end of the url
 					if(sslIndex < 6) sslIndex = LiveServicesServerUrl.Length - 1;
 
-					string _currentLiveServicesServerUrl = LiveServicesServerUrl.Substring(8, sslIndex - 8);
-					return _currentLiveServicesServerUrl;
+					return LiveServicesServerUrl.Substring(8, sslIndex - 8);
 				}
 			}
 		}
