@@ -21,7 +21,7 @@ namespace SelneVel.Droid
             {
                 // IsIgnoringBatteryOptimizations and the request intent exist only from API 23;
                 // older devices skip the check entirely.
-                if ((int)Android.OS.Build.VERSION.SdkInt >= 23)
+                if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.M)
                 {
                     PowerManager powerManager = (PowerManager)appContext.GetSystemService(Context.PowerService);
                     Logging.Instance.LogInformation(String.Format("isIgnoringBatteryOptimizations={0}", powerManager.IsIgnoringBatteryOptimizations(appContext.PackageName)));

@@ -126,7 +126,7 @@ namespace SelneVel.Droid
             NotificationCompat.Builder builder;
             // From API 26 a notification must belong to a channel; creating a channel that already
             // exists is harmless, so it is done on each start.
-            if ((int)Build.VERSION.SdkInt >= 26)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
             {
                 var channel = new NotificationChannel(NOTIFICATION_CHANNEL_ID, NOTIFICATION_CHANNEL_NAME, NotificationImportance.Low);
                 channel.Description = NOTIFICATION_CHANNEL_DESC;

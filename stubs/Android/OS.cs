@@ -15,6 +15,7 @@ namespace Android.OS
 
     public enum BuildVersionCodes
     {
+        M = 23,
         O = 26,
         P = 28,
     }
