@@ -156,8 +156,6 @@ namespace Garvelin.Shapes
 
 			float ax1;
 			float ay1;
-			float x;
-			float y;
 
 			float dx2 = L2EndPoint.X - L2StartPoint.X;
 			float dy2 = L2EndPoint.Y - L2StartPoint.Y;
@@ -184,11 +182,8 @@ namespace Garvelin.Shapes
 			L1IntersectPos = iLine1Intersect;
 			L2IntersectPos = iLine2Intersect;
 
-			x = L1StartPoint.X + iLine1Intersect * dx1;
-			y = L1StartPoint.Y + iLine1Intersect * dy1;
-
-			IntersectPoint.X = x;
-			IntersectPoint.Y = y;
+			IntersectPoint.X = L1StartPoint.X + iLine1Intersect * dx1;
+			IntersectPoint.Y = L1StartPoint.Y + iLine1Intersect * dy1;
 
 			return true;
 		}
