@@ -432,8 +432,7 @@ namespace Garvelin.ThunderCloud.Client
                 }
                 catch (IOException e)
                 {
-                    var message = $"UploadLogFile: Error reading log.txt";
-                    Logging.Instance.LogError(message, e);
+                    Logging.Instance.LogError("UploadLogFile: Error reading log.txt", e);
                     status = LogfileUploadStatus.ReadError;
                 }
                 catch (Exception e)

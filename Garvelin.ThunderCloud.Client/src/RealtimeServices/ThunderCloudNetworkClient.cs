@@ -132,7 +132,7 @@ namespace Garvelin.ThunderCloud.Client.RealtimeServices
 
                 _connectionCheckTimer = new System.Timers.Timer(5000);
 
-                _connectionCheckTimer.Elapsed += (object s2, ElapsedEventArgs e2) =>
+                _connectionCheckTimer.Elapsed += (object sender, ElapsedEventArgs e) =>
                 {
                     if (_connectionPending)
                     {
@@ -156,7 +156,7 @@ namespace Garvelin.ThunderCloud.Client.RealtimeServices
                 };
 
                 _pingTimer = new System.Timers.Timer(20000);
-                _pingTimer.Elapsed += (object s2, ElapsedEventArgs e2) =>
+                _pingTimer.Elapsed += (object sender, ElapsedEventArgs e) =>
                 {
                     if (CrossConnectivity.Current.IsConnected && _reconnectIfLost)
                     {
